@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
-using DuckerLibrary.Properties;
 using NAudio.CoreAudioApi;
 
 namespace DuckerLibrary

@@ -1,4 +1,3 @@
-using DuckerLibrary.Functions;
 using Logger;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
@@ -809,7 +808,7 @@ namespace DuckerLibrary
 
         public string ID_variant(List<string> ids)
         {
-            Type t = typeof(DuckerASC);
+            System.Type t = typeof(DuckerASC);
             string[] s = new string[ids.Count];
             for (int i = 0; i < ids.Count; i++)
             {

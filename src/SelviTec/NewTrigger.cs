@@ -127,7 +127,7 @@ namespace SelviTec
 
         void LoadSettings()
         {
-            peakBar1.Type = 3;
+            peakBar1.Type = UserControls.PeakBar.BarType.Trigger;
             if (getSelectedSource() != null)
             {
                 if (getSelectedSource().GetType() == typeof(DuckerLibrary.DuckerASC))

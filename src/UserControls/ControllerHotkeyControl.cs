@@ -5,6 +5,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DuckerLibrary;
+using Button = DuckerLibrary.Button;
+using Type = DuckerLibrary.Type;
 
 
 namespace UserControls

@@ -51,12 +51,14 @@ namespace UserControls
         // 1: green to red gradient
         // 2: solid volume colour
         // 3: piecewise green, yellow and red gradient
-        public int Type
+        public enum BarType { Segments, Gradient, MinMax, Trigger }
+
+        public BarType Type
         {
-            get { return type; }
+            get { return (BarType)type; }
             set
             {
-                type = value;
+                type = (int)value;
             }
         }
 

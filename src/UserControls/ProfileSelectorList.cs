@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using UserControls;
 using DuckerLibrary;
+using Button = System.Windows.Forms.Button;
 
 namespace UserControls
 {

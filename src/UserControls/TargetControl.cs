@@ -28,8 +28,8 @@ namespace UserControls
         {
             InitializeComponent();
             this.DoubleBuffered = true;
-            this.peakBar1.Type = 2;
-            this.peakBar2.Type = 3;
+            this.peakBar1.Type = PeakBar.BarType.MinMax;
+            this.peakBar2.Type = PeakBar.BarType.Trigger;
         }
 
         public Target(DuckerASC asc, bool target = true)

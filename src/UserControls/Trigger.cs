@@ -51,7 +51,7 @@ namespace UserControls
             noFocusTrackBar1.Value = (int)(_template.TriggerThreshold * 1000);
             customTrackBar1.RightVal = _template.DynamicThreshold;
             customTrackBar1.LeftVal = _template.TriggerThreshold;
-            peakBar1.Type = 3;
+            peakBar1.Type = PeakBar.BarType.Trigger;
             pictureBoxWI1.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             pictureBoxWI1.Image = Properties.Resources.na;
             this.BackColor = _naColor;
@@ -71,7 +71,7 @@ namespace UserControls
                 noFocusTrackBar1.Value = (int)(_asc.TriggerThreshold * 1000);
                 customTrackBar1.RightVal = _asc.DynamicThreshold;
                 customTrackBar1.LeftVal = _asc.TriggerThreshold;
-                peakBar1.Type = 3;
+                peakBar1.Type = PeakBar.BarType.Trigger;
                 pictureBoxWI1.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 SetPicture();
             }
@@ -89,7 +89,7 @@ namespace UserControls
                 noFocusTrackBar1.Value = (int)(_mic.TriggerThreshold * 1000);
                 customTrackBar1.RightVal = _mic.DynamicThreshold;
                 customTrackBar1.LeftVal = _mic.TriggerThreshold;
-                peakBar1.Type = 3;
+                peakBar1.Type = PeakBar.BarType.Trigger;
                 pictureBoxWI1.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 pictureBoxWI1.Image = Properties.Resources.microphone;
                 this.BackColor = _defaultColor;
