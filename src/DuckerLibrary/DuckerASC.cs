@@ -156,7 +156,7 @@ namespace DuckerLibrary
         public List<string> SelectedIdentifiers = new List<string>();
         DateTime _lastDuck = DateTime.MinValue;
         DateTime _foStarted = DateTime.MinValue;
-        string ProcessName { get; set; } = "";
+        public string ProcessName { get; private set; } = "";
         string _parentName = "";
 
         List<DuckFunction> _dfTarget = new List<DuckFunction>();

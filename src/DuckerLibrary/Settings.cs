@@ -202,7 +202,7 @@ namespace DuckerLibrary
 			MaxVolume = _asc.MaxVolume;
 
 			Multiplier = _asc.Filter.Multiplier;
-			InputCoefficients = _asc.Filter.InputCoefficients;
+			InputCoefficients = new List<float>(_asc.Filter.InputCoefficients);
 			OutputCoefficients = _asc.Filter.OutputCoefficients;
 
 			DF_DuckLevel = _asc.Function.DuckPercent;
@@ -244,7 +244,7 @@ namespace DuckerLibrary
 			MaxVolume = _mic.MaxVolume;
 
 			Multiplier = _mic.Filter.Multiplier;
-			InputCoefficients = _mic.Filter.InputCoefficients;
+			InputCoefficients = new List<float>(_mic.Filter.InputCoefficients);
 			OutputCoefficients = _mic.Filter.OutputCoefficients;
 
 			DF_DuckLevel = _mic.Function.DuckPercent;

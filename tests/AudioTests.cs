@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DuckerLibrary;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Ducker.Tests
+{
+    /// <summary>
+    /// The ducking engine on the audio stand-in: a playback device with sessions of real (sleeping) processes and
+    /// a recording device, written to the file DUCKER_AUDIO_FILE names, driven through Ducker.Tick().
+    /// </summary>
+    [Collection("Audio")]
+    public class AudioTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ducker-audio-" + Guid.NewGuid().ToString("N"));
+        private readonly List<Process> _processes = new List<Process>();
+        private readonly Dictionary<string, Dictionary<string, object>> _sessions = new Dictionary<string, Dictionary<string, object>>();
+        private readonly Dictionary<string, object> _speakers;
+        private readonly Dictionary<string, object> _mic;
+        private DuckerLibrary.Ducker _ducker;
+
+        public AudioTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _speakers = new Dictionary<string, object> { ["id"] = "spk", ["name"] = "Speakers (USB Audio)", ["deviceName"] = "USB Audio", ["flow"] = "Render" };
+            _mic = new Dictionary<string, object> { ["id"] = "mic", ["name"] = "Microphone (USB Mic)", ["deviceName"] = "USB Mic", ["flow"] = "Capture", ["volume"] = 0.7, ["peak"] = 0.0 };
+            AddSession("a", "sleep", 1.0, 0.0);
+            AddSession("b", "sleep", 0.8, 0.3);
+        }
+
+        public void Dispose()
+        {
+            _ducker?.Stop();
+            // the devices go first (a fresh enumerator takes the change in at once), then the processes, so no
+            // session sees both its device go and its process end, and nothing writes into the folder any more
+            Environment.SetEnvironmentVariable("DUCKER_AUDIO_FILE", null);
+            new NAudio.CoreAudioApi.MMDeviceEnumerator();
+            foreach (Process p in _processes)
+            {
+                if (!p.HasExited)
+                {
+                    p.Kill();
+                }
+            }
+            Directory.Delete(_dir, true);
+        }
+
+        private void AddSession(string id, string program, double volume, double peak)
+        {
+            Process p = Process.Start(new ProcessStartInfo(program, program == "sleep" ? "600" : "-f /dev/null") { UseShellExecute = false });
+            _processes.Add(p);
+            Assert.True(WaitFor(() => Process.GetProcessById(p.Id).ProcessName == program));
+            _sessions[id] = new Dictionary<string, object> { ["id"] = id, ["pid"] = p.Id, ["volume"] = volume, ["peak"] = peak };
+        }
+
+        private void Write()
+        {
+            _speakers["sessions"] = _sessions.Values.ToList();
+            string file = Path.Combine(_dir, "audio.json");
+            File.WriteAllText(file + ".tmp", JsonConvert.SerializeObject(new[] { _speakers, _mic }));
+            if (File.Exists(file))
+            {
+                File.Replace(file + ".tmp", file, null);
+            }
+            else
+            {
+                File.Move(file + ".tmp", file);
+                Environment.SetEnvironmentVariable("DUCKER_AUDIO_FILE", file);
+            }
+        }
+
+        private void Start()
+        {
+            Write();
+            _ducker = new DuckerLibrary.Ducker();
+            _ducker.SetFilePath(_dir, "settings.json");
+            _ducker.Initialize();
+        }
+
+        private DuckerASC Session(string id)
+        {
+            return _ducker.AudioSessions.First(a => a.ProcessID == (int)_sessions[id]["pid"]);
+        }
+
+        private static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (sw.ElapsedMilliseconds > timeoutMs)
+                {
+                    return false;
+                }
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        private bool TickUntil(Func<bool> condition, int timeoutMs = 10000)
+        {
+            return WaitFor(() =>
+            {
+                _ducker.Tick();
+                return condition();
+            }, timeoutMs);
+        }
+
+        private void Ticks(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                _ducker.Tick();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>
+        /// Session a becomes a trigger at threshold 0.5 and gets loud.
+        /// </summary>
+        private void TriggerA(double peak = 0.9)
+        {
+            Session("a").Trigger = true;
+            Session("a").TriggerThreshold = 0.5f;
+            _sessions["a"]["peak"] = peak;
+            Write();
+            Assert.True(TickUntil(() => Session("a").Peak > 0.5f));
+        }
+
+        private void QuietA()
+        {
+            _sessions["a"]["peak"] = 0.0;
+            Write();
+        }
+
+        [Fact]
+        public void StartFindsTheSessionsAndTheMicrophoneAndLogsThem()
+        {
+            Start();
+
+            Assert.Equal(new[] { "sleep", "sleep" }, _ducker.AudioSessions.Select(a => a.GetProcessName));
+            Assert.Equal(0.8f, Session("b").Volume);
+            Assert.Equal("mic", Assert.Single(_ducker.Mics).ID);
+            List<string> log = Logger.Log.GetEntries().ToArray().Select(e => e.Text).ToList();
+            Assert.Contains(log, e => e.Contains("Playback device: Speakers (USB Audio)"));
+            Assert.Contains(log, e => e.Contains("Recording device: Microphone (USB Mic)"));
+        }
+
+        [Fact]
+        public void LoudTriggerDucksTheTargetWhichFadesBackAlongTheFunction()
+        {
+            Start();
+            Session("b").Target = true;
+
+            TriggerA();
+
+            Assert.True(TickUntil(() => Math.Abs(Session("b").Volume - 0.08f) < 0.005f), "ducked to 10% of 0.8");
+            QuietA();
+            Assert.True(TickUntil(() => Session("a").Peak < 0.5f));
+            Stopwatch sw = Stopwatch.StartNew();
+            Assert.True(TickUntil(() => Session("b").Volume == 0.8f));
+            Assert.InRange(sw.ElapsedMilliseconds, 700, 5000);
+        }
+
+        [Theory]
+        [InlineData(false, true, 0.3, false, true, true)]
+        [InlineData(true, true, 0.3, false, true, true)]
+        [InlineData(false, true, 0.0, false, true, false)]   // a silent target doesn't duck
+        [InlineData(true, true, 0.0, false, true, false)]
+        [InlineData(false, false, 0.3, true, true, true)]    // duck-all ducks what is neither trigger nor target
+        [InlineData(true, false, 0.3, true, true, true)]
+        [InlineData(false, false, 0.3, false, true, false)]
+        [InlineData(false, true, 0.3, false, false, false)]  // ducking switched off
+        [InlineData(true, true, 0.3, false, false, false)]
+        public void WhoDucks(bool mic, bool target, double peak, bool duckAll, bool ducking, bool ducks)
+        {
+            _sessions["b"]["peak"] = peak;
+            _mic["peak"] = peak;
+            Start();
+            float original = mic ? 0.7f : 0.8f;
+            Func<float> volume = () => mic ? _ducker.Mics[0].Volume : Session("b").Volume;
+            if (mic)
+            {
+                _ducker.Mics[0].Target = target;
+            }
+            else
+            {
+                Session("b").Target = target;
+            }
+            _ducker.Settings.DuckAll = duckAll;
+            _ducker.Ducking = ducking;
+
+            TriggerA();
+
+            if (ducks)
+            {
+                Assert.True(TickUntil(() => Math.Abs(volume() - original * 0.1f) < 0.005f));
+            }
+            else
+            {
+                Ticks(30);
+                Assert.Equal(original, volume());
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MicrophoneTriggersOrIsDucked(bool micTriggers)
+        {
+            Start();
+            Microphone mic = _ducker.Mics[0];
+            if (micTriggers)
+            {
+                mic.Trigger = true;
+                Session("b").Target = true;
+                _mic["peak"] = 0.9;
+                Write();
+            }
+            else
+            {
+                mic.Target = true;
+                _mic["peak"] = 0.3;
+                TriggerA();
+            }
+
+            Func<float> ducked = () => micTriggers ? Session("b").Volume : mic.Volume;
+            float original = micTriggers ? 0.8f : 0.7f;
+            Assert.True(TickUntil(() => Math.Abs(ducked() - original * 0.1f) < 0.005f));
+            if (micTriggers)
+            {
+                _mic["peak"] = 0.0;
+                Write();
+            }
+            else
+            {
+                QuietA();
+            }
+            Assert.True(TickUntil(() => ducked() == original));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DynamicDuckLevelFollowsHowFarThePeakIsBetweenTheThresholds(bool micTriggers)
+        {
+            _mic["volume"] = 1.0;
+            Start();
+            if (micTriggers)
+            {
+                Microphone mic = _ducker.Mics[0];
+                mic.Trigger = true;
+                mic.DynamicOn = true;
+                mic.DynamicThreshold = 0.9f;
+                _mic["peak"] = 0.7;
+                Write();
+            }
+            else
+            {
+                Session("a").DynamicOn = true;
+                Session("a").DynamicThreshold = 0.9f;
+                TriggerA(0.7);
+            }
+            Session("b").Target = true;
+
+            // halfway from 0.5 to 0.9: half of the 90% reduction, so 55% of 0.8
+            Assert.True(TickUntil(() => Math.Abs(Session("b").Volume - 0.44f) < 0.01f));
+        }
+
+        [Fact]
+        public void AddedSessionAppearsAndGoesWithItsProcessAndUnpluggedDevicesTakeTheirSessions()
+        {
+            Start();
+            List<DuckerASC> added = new List<DuckerASC>();
+            List<DuckerASC> closed = new List<DuckerASC>();
+            List<object> removed = new List<object>();
+            bool micGone = false;
+            _ducker.NewSession += s => added.Add(s);
+            _ducker.ProcessClosed += s => closed.Add(s);
+            _ducker.DeviceRemoved += d => removed.Add(d);
+            _ducker.Mics[0].DeviceRemoved += () => micGone = true;
+
+            AddSession("c", "sleep", 1.0, 0.0);
+            Write();
+            Assert.True(WaitFor(() => added.Count == 1));
+            Assert.Equal(3, _ducker.AudioSessions.Count);
+            _processes.Last().Kill();
+            Assert.True(WaitFor(() => closed.Count == 1));
+            Assert.Same(added[0], closed[0]);
+            Assert.Equal(2, _ducker.AudioSessions.Count);
+
+            _speakers["state"] = "Unplugged";
+            _mic["state"] = "Unplugged";
+            Write();
+            Assert.True(WaitFor(() => removed.Count == 2));
+            Assert.Empty(_ducker.AudioSessions);
+            Assert.Empty(_ducker.Mics);
+            Assert.True(micGone);
+
+            _speakers["state"] = "Active";
+            _mic["state"] = "Active";
+            Write();
+            Assert.True(WaitFor(() => _ducker.AudioSessions.Count == 2 && _ducker.Mics.Count == 1));
+        }
+
+        [Fact]
+        public void ReturnVolumesGivesEveryDuckedSessionAndMicrophoneItsOriginalVolume()
+        {
+            _mic["peak"] = 0.3;
+            Start();
+            Session("b").Target = true;
+            _ducker.Mics[0].Target = true;
+            TriggerA();
+            Assert.True(TickUntil(() => Session("b").Volume < 0.1f && _ducker.Mics[0].Volume < 0.1f));
+
+            _ducker.ReturnVolumes();
+
+            Assert.Equal(0.8f, Session("b").Volume);
+            Assert.Equal(0.7f, _ducker.Mics[0].Volume);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void VolumeChangedElsewhereWhileDuckedBecomesTheOriginal(bool mic)
+        {
+            _mic["peak"] = 0.3;
+            Start();
+            Func<float> volume = () => mic ? _ducker.Mics[0].Volume : Session("b").Volume;
+            Session("b").Target = !mic;
+            _ducker.Mics[0].Target = mic;
+            TriggerA();
+            Assert.True(TickUntil(() => volume() < 0.1f));
+
+            // no ticks while the change comes in, or a duck step could overwrite it before it is seen
+            (mic ? _mic : _sessions["b"])["volume"] = 0.5;
+            Write();
+            Assert.True(WaitFor(() => volume() == 0.5f));
+            Ticks(1);
+            Assert.Equal(0.5f, mic ? _ducker.Mics[0].OriginalVolume : Session("b").OriginalVolume);
+            QuietA();
+
+            Assert.True(TickUntil(() => volume() == 0.5f));
+        }
+
+        [Fact]
+        public void TemplateKeyedOnProcessNameMatchesOnlyThatProcess()
+        {
+            _sessions.Remove("b");
+            AddSession("b", "tail", 0.8, 0.0);
+            Start();
+            DuckerASC a = Session("a");
+            a.SelectedIdentifiers = new List<string> { "ProcessName" };
+            a.Trigger = true;
+            _ducker.ReplaceTemplate("Sleep", new List<TemplateDASC> { a.GetTemplate() });
+            a.Trigger = false;
+
+            _ducker.LoadSettings("Sleep");
+
+            Assert.True(Session("a").Trigger);
+            Assert.False(Session("b").Trigger);
+        }
+    }
+
+    public class PeakFilterTests
+    {
+        [Theory]
+        [InlineData(true, new float[] { 0.25f, 0.5f, 0.75f, 1f, 1f })]
+        [InlineData(false, new float[] { 1f, 1f, 1f, 1f, 1f })]
+        public void FilterSmoothsAStepByDefaultAndPassesItThroughOtherwise(bool def, float[] expected)
+        {
+            PeakFilter filter = new PeakFilter(def);
+
+            float[] output = expected.Select(e => filter.Filter(1f)).ToArray();
+
+            Assert.Equal(expected, output);
+        }
+
+        [Theory]
+        [InlineData(new float[] { 0.5f, 0.5f, -0.2f }, new float[0])]
+        [InlineData(new float[] { 1f, -0.5f }, new float[] { 0.5f, 0.2f })]
+        public void SetRawInputKeepsASteadyPeakUnchanged(float[] input, float[] output)
+        {
+            PeakFilter filter = new PeakFilter(false);
+            filter.OutputCoefficients = output;
+            filter.SetRawInput(input.ToList());
+
+            float last = 0;
+            for (int i = 0; i < 200; i++)
+            {
+                last = filter.Filter(0.6f);
+            }
+
+            Assert.Equal(input, filter.InputCoefficients);
+            Assert.Equal(0.6f, last, 3);
+        }
+
+        [Fact]
+        public void FilterSurvivesSaveAndLoad()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ducker-filter-" + Guid.NewGuid().ToString("N"));
+            Settings settings = new Settings(true);
+            settings.TriggerPeakFilter.OutputCoefficients = new float[] { 0.3f };
+            settings.TriggerPeakFilter.SetRawInput(new List<float> { 1f, -0.5f, 0.25f });
+            SaveLoad.SaveSettings(dir, "settings.json", settings);
+
+            PeakFilter loaded = SaveLoad.LoadSettings(dir, "settings.json").TriggerPeakFilter;
+            Directory.Delete(dir, true);
+
+            PeakFilter saved = settings.TriggerPeakFilter;
+            Assert.Equal(saved.InputCoefficients, loaded.InputCoefficients);
+            Assert.Equal(saved.OutputCoefficients, loaded.OutputCoefficients);
+            Assert.Equal(saved.Multiplier, loaded.Multiplier);
+            Assert.Equal(new[] { 0.2f, 0.9f, 0.1f }.Select(saved.Filter), new[] { 0.2f, 0.9f, 0.1f }.Select(loaded.Filter));
+        }
+    }
+}
