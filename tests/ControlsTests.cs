@@ -1,0 +1,131 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DuckerLibrary;
+using UserControls;
+using Xunit;
+
+namespace Ducker.Tests
+{
+    public class ControlsTests
+    {
+        // raises a control's input the way WinForms does, through its protected On... method
+        private static void Raise(Control c, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        private static MouseEventArgs Mouse(int x, int y, MouseButtons button = MouseButtons.Left)
+        {
+            return new MouseEventArgs(button, 1, x, y, 0);
+        }
+
+        [Fact]
+        public void HotkeyEditorRecordsKeyChordThenMouseButton()
+        {
+            var editor = new ControllerHotkeyControl();
+            HotkeyControl field = editor.Controls.OfType<HotkeyControl>().Single();
+
+            Raise(field, "OnKeyDown", new KeyEventArgs(Keys.F9 | Keys.Control));
+            KeyData kd = editor.GetMouseKeyboardHotkey().Hotkey;
+            Assert.Equal(Keys.F9, kd.Key);
+            Assert.Equal(Keys.Control, kd.Modifiers);
+            Assert.Equal(MouseButtons.None, kd.MouseButtons);
+
+            Raise(field, "OnMouseDown", Mouse(5, 5, MouseButtons.Middle));
+            kd = editor.GetMouseKeyboardHotkey().Hotkey;
+            Assert.Equal(MouseButtons.Middle, kd.MouseButtons);
+            Assert.Equal(Keys.None, kd.Key);
+            Assert.Equal(Keys.None, kd.Modifiers);
+        }
+
+        // the global hook reports sided modifier keys, so a bare modifier must be recorded with
+        // its side, read from the key message: Windows' lParam, or Mono's under X11 (X key codes)
+        [Theory]
+        [InlineData(Keys.ControlKey, 0x001D0001L, 0x41250001L, Keys.LControlKey)]
+        [InlineData(Keys.ControlKey, 0x011D0001L, 0x41690001L, Keys.RControlKey)]
+        [InlineData(Keys.Menu, 0x20380001L, 0x61400001L, Keys.LMenu)]
+        [InlineData(Keys.Menu, 0x21380001L, 0x616C0001L, Keys.RMenu)]
+        [InlineData(Keys.ShiftKey, 0x002A0001L, 0x40320001L, Keys.LShiftKey)]
+        [InlineData(Keys.ShiftKey, 0x00360001L, 0x403E0001L, Keys.RShiftKey)]
+        public void BareModifierIsRecordedWithItsSide(Keys key, long windowsLParam, long x11LParam, Keys recorded)
+        {
+            var field = new HotkeyControl();
+            long lParam = Environment.OSVersion.Platform == PlatformID.Unix ? x11LParam : windowsLParam;
+            Message m = Message.Create(IntPtr.Zero, 0x0100, (IntPtr)(int)key, (IntPtr)lParam);
+            typeof(Control).GetMethod("ProcessKeyEventArgs", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(field, new object[] { m });
+
+            Assert.Equal(recorded, field.Hotkey.Hotkey.Key);
+            Assert.Equal(Keys.None, field.Hotkey.Hotkey.Modifiers);
+        }
+
+        [Fact]
+        public void TriggerSliderMovesThresholdAndSecondThumbOnlyWhenDynamic()
+        {
+            var template = new TemplateDASC { DisplayName = "t", TriggerThreshold = 0.2f, DynamicThreshold = 0.3f };
+            var trigger = new Trigger(template);
+            CustomTrackBar slider = trigger.Controls.OfType<CustomTrackBar>().Single();
+
+            // one thumb: a press at the far right moves the trigger threshold even though the
+            // hidden second thumb (0.3) is nearer than the first (0.2)
+            Raise(slider, "OnMouseDown", Mouse(slider.Width, 5));
+            Raise(slider, "OnMouseUp", Mouse(slider.Width, 5));
+            Assert.Equal(1f, template.TriggerThreshold);
+            Assert.Equal(0.3f, template.DynamicThreshold);
+
+            template.DynamicOn = true;
+            trigger.setPeak();
+            Raise(slider, "OnMouseDown", Mouse(0, 5));
+            Raise(slider, "OnMouseUp", Mouse(0, 5));
+            Assert.Equal(0f, template.DynamicThreshold);
+            Assert.Equal(1f, template.TriggerThreshold);
+        }
+
+        [Fact]
+        public void CoefficientEditReachesFilterAndLeavesOldListForCancel()
+        {
+            var filter = new PeakFilter(true);
+            var old = filter.InputCoefficients;
+            var oldValues = old.ToList();
+            var control = new PeakSmoothingControl();
+            int changed = 0;
+            control.Changed += s => changed++;
+            control.SetFilter(filter);
+            Assert.Equal(oldValues.Count, control.Controls.OfType<CoefficientBar>().Count());
+
+            // a click at the bottom of the second bar sets that coefficient to -1
+            CoefficientBar bar = control.Controls.OfType<CoefficientBar>().ElementAt(1);
+            Raise(bar, "OnMouseClick", Mouse(2, bar.ClientSize.Height));
+
+            Assert.Equal(-1f, filter.InputCoefficients[1]);
+            Assert.Equal(-1f, control.GetInputCoefficients()[1]);
+            Assert.Equal(oldValues, old);
+            Assert.Equal(1, changed);
+        }
+
+        [Fact]
+        public void DuckingHandleDragStoresSharesAndStopsAtNeighbouringBoundary()
+        {
+            var function = new DuckFunction(false) { AttackLength = 0.2f, SustainLength = 0.3f, ReleaseLength = 0.5f };
+            var box = new ASRbox { Size = new System.Drawing.Size(465, 240) };
+            box.Function = function;
+
+            // a press in the right part of the curve takes the sustain/release boundary (at 0.5)
+            Raise(box, "OnMouseDown", Mouse(250, 100));
+            Raise(box, "OnMouseMove", Mouse(10000, 10000));
+            Assert.Equal(0.2, function.AttackLength, 4);
+            Assert.Equal(0.8, function.SustainLength, 4);
+            Assert.Equal(0.0, function.ReleaseLength, 4);
+            Assert.Equal(0f, function.DuckPercent);
+
+            // dragged past the attack boundary (0.2) it stops there rather than crossing it
+            Raise(box, "OnMouseMove", Mouse(-10000, -10000));
+            Raise(box, "OnMouseUp", Mouse(-10000, -10000));
+            Assert.Equal(0.2, function.AttackLength, 4);
+            Assert.Equal(0.0, function.SustainLength, 4);
+            Assert.Equal(0.8, function.ReleaseLength, 4);
+            Assert.Equal(1f, function.DuckPercent);
+        }
+    }
+}
