@@ -42,6 +42,7 @@ namespace DuckerLibrary
         BackgroundWorker bgw = new BackgroundWorker();
         private HotkeyHandler hotkeyHandler = new HotkeyHandler();
         NameChangeEventProvider _ncep = null;
+        XInput2 _xInput = null;
         public void SetFilePath(string path, string filename)
         {
             _settingsPath = path;
@@ -159,6 +160,31 @@ namespace DuckerLibrary
             if (_ncep != null)
             {
                 _ncep.NameChanged += _ncep_NameChanged;
+            }
+            SetControllerSupport(_set.ControllerSupport);
+        }
+
+        /// <summary>
+        /// Starts or stops polling the game controllers for Settings.ControllerHotkeys
+        /// </summary>
+        public void SetControllerSupport(bool on)
+        {
+            _set.ControllerSupport = on;
+            if (on && _xInput == null)
+            {
+                _xInput = new XInput2();
+                _xInput.DPadChanged += _xInput_DPadChanged;
+                _xInput.ButtonChanged += _xInput_ButtonChanged;
+                _xInput.ThumbStickChanged += _xInput_ThumbStickChanged;
+                _xInput.TriggerChanged += _xInput_TriggerChanged;
+            }
+            else if (on)
+            {
+                _xInput.Start();
+            }
+            else if (_xInput != null)
+            {
+                _xInput.Stop();
             }
         }
 
@@ -701,6 +727,7 @@ namespace DuckerLibrary
             }
             hotkeyHandler.Stop();
             _ncep.Unhook();
+            _xInput?.Stop();
         }
 
         /// <summary>
