@@ -364,6 +364,54 @@ namespace Ducker.Tests
             Assert.True(Session("a").Trigger);
             Assert.False(Session("b").Trigger);
         }
+
+        [Fact]
+        public void SavedTemplateLoadsBackAndWaitsForItsMissingSession()
+        {
+            Start();
+            Session("a").Trigger = true;
+            Session("a").Filter.SetRawInput(new List<float> { 1f, 0.5f });
+            Session("b").Target = true;
+            TemplateDASC waiting = Session("b").GetTemplate();
+            waiting.TemplateID = "c";
+            Assert.True(_ducker.Settings.AddTemplate("Game", new List<TemplateDASC> { Session("a").GetTemplate(), Session("b").GetTemplate(), waiting }));
+            _ducker.Settings.AddTemplate("Empty", new List<TemplateDASC>());
+
+            _ducker.LoadSettings("Empty");
+            Assert.False(Session("a").Trigger || Session("b").Target);
+            _ducker.LoadSettings("Game");
+            Assert.True(Session("a").Trigger && Session("b").Target && !Session("b").Trigger);
+            Assert.Equal(new[] { 1f, 0.5f }, Session("a").Filter.InputCoefficients);
+
+            DuckerASC appeared = null;
+            _ducker.NewSession += asc => appeared = asc;
+            AddSession("c", "sleep", 1.0, 0.0);
+            Write();
+            Assert.True(WaitFor(() => appeared != null));
+            Assert.True(appeared.Target);
+        }
+
+        [Fact]
+        public void SettingsAndDefaultTemplateAreBackAfterARestartAndDuckedVolumesAreGivenBack()
+        {
+            Start();
+            Session("b").Target = true;
+            _ducker.Settings.AddTemplate("Game", new List<TemplateDASC> { Session("a").GetTemplate(), Session("b").GetTemplate() });
+            _ducker.Settings.DefaultTemplate = "Game";
+            _ducker.Settings.DuckAll = true;
+            _ducker.Settings.MouseKeyboardHotkeys.Add(new MouseKeyboardHotkey { Effect = HotkeyEffects.OnOff });
+            TriggerA();
+            Assert.True(TickUntil(() => Session("b").Volume < 0.1f));
+            _ducker.ReturnVolumes();
+            _ducker.SaveSettings();
+            Assert.Equal(0.8f, Session("b").Volume);
+
+            Start();
+            Assert.Equal("Game", _ducker.Settings.CurrentTemplateName);
+            Assert.True(Session("b").Target && !Session("a").Trigger);
+            Assert.True(_ducker.Settings.DuckAll);
+            Assert.Equal(HotkeyEffects.OnOff, Assert.Single(_ducker.Settings.MouseKeyboardHotkeys).Effect);
+        }
     }
 
     public class PeakFilterTests
