@@ -54,7 +54,7 @@ namespace Ducker.Tests
         {
             Process p = Process.Start(new ProcessStartInfo(program, program == "sleep" ? "600" : "-f /dev/null") { UseShellExecute = false });
             _processes.Add(p);
-            Assert.True(WaitFor(() => Process.GetProcessById(p.Id).ProcessName == program));
+            Assert.True(Wait.For(() => Process.GetProcessById(p.Id).ProcessName == program));
             _sessions[id] = new Dictionary<string, object> { ["id"] = id, ["pid"] = p.Id, ["volume"] = volume, ["peak"] = peak };
         }
 
@@ -87,38 +87,6 @@ namespace Ducker.Tests
             return _ducker.AudioSessions.First(a => a.ProcessID == (int)_sessions[id]["pid"]);
         }
 
-        private static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (sw.ElapsedMilliseconds > timeoutMs)
-                {
-                    return false;
-                }
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
-        private bool TickUntil(Func<bool> condition, int timeoutMs = 10000)
-        {
-            return WaitFor(() =>
-            {
-                _ducker.Tick();
-                return condition();
-            }, timeoutMs);
-        }
-
-        private void Ticks(int count)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                _ducker.Tick();
-                Thread.Sleep(10);
-            }
-        }
-
         /// <summary>
         /// Session a becomes a trigger at threshold 0.5 and gets loud.
         /// </summary>
@@ -128,7 +96,7 @@ namespace Ducker.Tests
             Session("a").TriggerThreshold = 0.5f;
             _sessions["a"]["peak"] = peak;
             Write();
-            Assert.True(TickUntil(() => Session("a").Peak > 0.5f));
+            Assert.True(Wait.Ticking(_ducker, () => Session("a").Peak > 0.5f));
         }
 
         private void QuietA()
@@ -158,11 +126,11 @@ namespace Ducker.Tests
 
             TriggerA();
 
-            Assert.True(TickUntil(() => Math.Abs(Session("b").Volume - 0.08f) < 0.005f), "ducked to 10% of 0.8");
+            Assert.True(Wait.Ticking(_ducker, () => Math.Abs(Session("b").Volume - 0.08f) < 0.005f), "ducked to 10% of 0.8");
             QuietA();
-            Assert.True(TickUntil(() => Session("a").Peak < 0.5f));
+            Assert.True(Wait.Ticking(_ducker, () => Session("a").Peak < 0.5f));
             Stopwatch sw = Stopwatch.StartNew();
-            Assert.True(TickUntil(() => Session("b").Volume == 0.8f));
+            Assert.True(Wait.Ticking(_ducker, () => Session("b").Volume == 0.8f));
             Assert.InRange(sw.ElapsedMilliseconds, 700, 5000);
         }
 
@@ -198,11 +166,11 @@ namespace Ducker.Tests
 
             if (ducks)
             {
-                Assert.True(TickUntil(() => Math.Abs(volume() - original * 0.1f) < 0.005f));
+                Assert.True(Wait.Ticking(_ducker, () => Math.Abs(volume() - original * 0.1f) < 0.005f));
             }
             else
             {
-                Ticks(30);
+                Wait.Ticks(_ducker, 30);
                 Assert.Equal(original, volume());
             }
         }
@@ -230,7 +198,7 @@ namespace Ducker.Tests
 
             Func<float> ducked = () => micTriggers ? Session("b").Volume : mic.Volume;
             float original = micTriggers ? 0.8f : 0.7f;
-            Assert.True(TickUntil(() => Math.Abs(ducked() - original * 0.1f) < 0.005f));
+            Assert.True(Wait.Ticking(_ducker, () => Math.Abs(ducked() - original * 0.1f) < 0.005f));
             if (micTriggers)
             {
                 _mic["peak"] = 0.0;
@@ -240,7 +208,7 @@ namespace Ducker.Tests
             {
                 QuietA();
             }
-            Assert.True(TickUntil(() => ducked() == original));
+            Assert.True(Wait.Ticking(_ducker, () => ducked() == original));
         }
 
         [Theory]
@@ -268,7 +236,7 @@ namespace Ducker.Tests
             Session("b").Target = true;
 
             // halfway from 0.5 to 0.9: half of the 90% reduction, so 55% of 0.8
-            Assert.True(TickUntil(() => Math.Abs(Session("b").Volume - 0.44f) < 0.01f));
+            Assert.True(Wait.Ticking(_ducker, () => Math.Abs(Session("b").Volume - 0.44f) < 0.01f));
         }
 
         [Fact]
@@ -286,17 +254,17 @@ namespace Ducker.Tests
 
             AddSession("c", "sleep", 1.0, 0.0);
             Write();
-            Assert.True(WaitFor(() => added.Count == 1));
+            Assert.True(Wait.For(() => added.Count == 1));
             Assert.Equal(3, _ducker.AudioSessions.Count);
             _processes.Last().Kill();
-            Assert.True(WaitFor(() => closed.Count == 1));
+            Assert.True(Wait.For(() => closed.Count == 1));
             Assert.Same(added[0], closed[0]);
             Assert.Equal(2, _ducker.AudioSessions.Count);
 
             _speakers["state"] = "Unplugged";
             _mic["state"] = "Unplugged";
             Write();
-            Assert.True(WaitFor(() => removed.Count == 2));
+            Assert.True(Wait.For(() => removed.Count == 2));
             Assert.Empty(_ducker.AudioSessions);
             Assert.Empty(_ducker.Mics);
             Assert.True(micGone);
@@ -304,7 +272,7 @@ namespace Ducker.Tests
             _speakers["state"] = "Active";
             _mic["state"] = "Active";
             Write();
-            Assert.True(WaitFor(() => _ducker.AudioSessions.Count == 2 && _ducker.Mics.Count == 1));
+            Assert.True(Wait.For(() => _ducker.AudioSessions.Count == 2 && _ducker.Mics.Count == 1));
         }
 
         [Fact]
@@ -315,7 +283,7 @@ namespace Ducker.Tests
             Session("b").Target = true;
             _ducker.Mics[0].Target = true;
             TriggerA();
-            Assert.True(TickUntil(() => Session("b").Volume < 0.1f && _ducker.Mics[0].Volume < 0.1f));
+            Assert.True(Wait.Ticking(_ducker, () => Session("b").Volume < 0.1f && _ducker.Mics[0].Volume < 0.1f));
 
             _ducker.ReturnVolumes();
 
@@ -334,17 +302,17 @@ namespace Ducker.Tests
             Session("b").Target = !mic;
             _ducker.Mics[0].Target = mic;
             TriggerA();
-            Assert.True(TickUntil(() => volume() < 0.1f));
+            Assert.True(Wait.Ticking(_ducker, () => volume() < 0.1f));
 
             // no ticks while the change comes in, or a duck step could overwrite it before it is seen
             (mic ? _mic : _sessions["b"])["volume"] = 0.5;
             Write();
-            Assert.True(WaitFor(() => volume() == 0.5f));
-            Ticks(1);
+            Assert.True(Wait.For(() => volume() == 0.5f));
+            Wait.Ticks(_ducker, 1);
             Assert.Equal(0.5f, mic ? _ducker.Mics[0].OriginalVolume : Session("b").OriginalVolume);
             QuietA();
 
-            Assert.True(TickUntil(() => volume() == 0.5f));
+            Assert.True(Wait.Ticking(_ducker, () => volume() == 0.5f));
         }
 
         [Fact]
@@ -387,7 +355,7 @@ namespace Ducker.Tests
             _ducker.NewSession += asc => appeared = asc;
             AddSession("c", "sleep", 1.0, 0.0);
             Write();
-            Assert.True(WaitFor(() => appeared != null));
+            Assert.True(Wait.For(() => appeared != null));
             Assert.True(appeared.Target);
         }
 
@@ -401,7 +369,7 @@ namespace Ducker.Tests
             _ducker.Settings.DuckAll = true;
             _ducker.Settings.MouseKeyboardHotkeys.Add(new MouseKeyboardHotkey { Effect = HotkeyEffects.OnOff });
             TriggerA();
-            Assert.True(TickUntil(() => Session("b").Volume < 0.1f));
+            Assert.True(Wait.Ticking(_ducker, () => Session("b").Volume < 0.1f));
             _ducker.ReturnVolumes();
             _ducker.SaveSettings();
             Assert.Equal(0.8f, Session("b").Volume);

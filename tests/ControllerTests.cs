@@ -44,7 +44,7 @@ namespace Ducker.Tests
             {
                 // the session leaves on its process' exit before the device goes, as AudioTests does
                 _player.Kill();
-                WaitFor(() => _ducker.AudioSessions.Count == 0);
+                Wait.For(() => _ducker.AudioSessions.Count == 0);
                 Environment.SetEnvironmentVariable("DUCKER_AUDIO_FILE", null);
                 Thread.Sleep(150);
             }
@@ -58,9 +58,9 @@ namespace Ducker.Tests
             Join(new ControllerHotkey(HotkeyEffects.Duck, Type.Button, Button.A, Direction.Left, StickDirection.Horizontal, Comparator.Equal));
 
             Send("buttons=A");
-            Assert.True(TickUntil(() => target.Volume < 0.1f), "ducked while A is pressed");
+            Assert.True(Wait.Ticking(_ducker, () => target.Volume < 0.1f), "ducked while A is pressed");
             Send("");
-            Assert.True(TickUntil(() => target.Volume == 0.8f), "faded back after release");
+            Assert.True(Wait.Ticking(_ducker, () => target.Volume == 0.8f), "faded back after release");
         }
 
         [Fact]
@@ -70,12 +70,12 @@ namespace Ducker.Tests
 
             Send("buttons=DPadUp");
             Send("");
-            Assert.True(WaitFor(() => !_ducker.Ducking), "off on release");
+            Assert.True(Wait.For(() => !_ducker.Ducking), "off on release");
             Send("buttons=DPadDown");
             Send("buttons=DPadDown,DPadLeft");
             Assert.False(_ducker.Ducking);
             Send("buttons=DPadDown,DPadLeft,DPadUp");
-            Assert.True(WaitFor(() => _ducker.Ducking), "on on press");
+            Assert.True(Wait.For(() => _ducker.Ducking), "on on press");
             Assert.Equal(new[] { false, true }, Copy(_duckingChanged));
         }
 
@@ -90,15 +90,15 @@ namespace Ducker.Tests
             Send("rt=127");
             Send("rt=127 lt=255");
             Send("rt=127 lt=255 rx=32767");
-            Ticks(20);
+            Wait.Ticks(_ducker, 20);
             Assert.Equal(0.8f, target.Volume);
             Send("rt=128 lt=255 rx=32767");
-            Assert.True(TickUntil(() => target.Volume < 0.1f), "toggled on");
+            Assert.True(Wait.Ticking(_ducker, () => target.Volume < 0.1f), "toggled on");
             Send("lt=255 rx=32767");
-            Ticks(20);
+            Wait.Ticks(_ducker, 20);
             Assert.True(target.Volume < 0.1f, "still on after the trigger is let go");
             Send("rt=128 lt=255 rx=32767");
-            Assert.True(TickUntil(() => target.Volume == 0.8f), "toggled off");
+            Assert.True(Wait.Ticking(_ducker, () => target.Volume == 0.8f), "toggled off");
         }
 
         [Fact]
@@ -118,7 +118,7 @@ namespace Ducker.Tests
             Send("ly=-16384 ry=-32768 buttons=A,DPadLeft");
             Assert.Empty(Copy(_loaded));
             Send("ly=-16385 ry=-32768 buttons=A,DPadLeft");
-            Assert.True(WaitFor(() => Copy(_loaded).Any()));
+            Assert.True(Wait.For(() => Copy(_loaded).Any()));
             Assert.Equal(new[] { "Night" }, Copy(_loaded));
             Assert.Equal("Night", _ducker.Settings.CurrentTemplateName);
         }
@@ -137,7 +137,7 @@ namespace Ducker.Tests
             Send("");
             Assert.Equal(new[] { "Game" }, Copy(_loaded));
             Send("buttons=B");
-            Assert.True(WaitFor(() => Copy(_loaded).Length == 2));
+            Assert.True(Wait.For(() => Copy(_loaded).Length == 2));
             Assert.Equal(new[] { "Game", "Day" }, Copy(_loaded));
             Assert.Equal("Day", _ducker.Settings.CurrentTemplateName);
         }
@@ -151,10 +151,10 @@ namespace Ducker.Tests
 
             _ducker.SetControllerSupport(false);
             Write("buttons=A");
-            Assert.False(WaitFor(() => Copy(_events).Length > 0, 1000), "heard while off");
+            Assert.False(Wait.For(() => Copy(_events).Length > 0, 1000), "heard while off");
             // switched on again, the poll compares with the state it last saw, so the press is reported now
             _ducker.SetControllerSupport(true);
-            Assert.True(WaitFor(() => Copy(_loaded).Any()));
+            Assert.True(Wait.For(() => Copy(_loaded).Any()));
             Assert.Equal(new[] { "Night" }, Copy(_loaded));
         }
 
@@ -200,7 +200,7 @@ namespace Ducker.Tests
             // XInput2 takes a controller's first state silently: move the left trigger (no hotkey
             // here acts on it) until it is reported, then rest it and wait for that last report.
             int level = 0;
-            Assert.True(WaitFor(() =>
+            Assert.True(Wait.For(() =>
             {
                 if (Copy(_events).Any())
                 {
@@ -210,7 +210,7 @@ namespace Ducker.Tests
                 return false;
             }));
             Write("");
-            Assert.True(WaitFor(() => Copy(_events).Last() == "Controller: 1, Left Trigger: 0"));
+            Assert.True(Wait.For(() => Copy(_events).Last() == "Controller: 1, Left Trigger: 0"));
             lock (_events)
             {
                 _events.Clear();
@@ -236,7 +236,7 @@ namespace Ducker.Tests
         {
             int before = Copy(_events).Length;
             Write(state);
-            Assert.True(WaitFor(() => Copy(_events).Length > before), "no controller event for " + state);
+            Assert.True(Wait.For(() => Copy(_events).Length > before), "no controller event for " + state);
         }
 
         private void Write(string state)
@@ -259,38 +259,6 @@ namespace Ducker.Tests
             {
                 return list.ToArray();
             }
-        }
-
-        private bool TickUntil(Func<bool> condition)
-        {
-            return WaitFor(() =>
-            {
-                _ducker.Tick();
-                return condition();
-            });
-        }
-
-        private void Ticks(int count)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                _ducker.Tick();
-                Thread.Sleep(10);
-            }
-        }
-
-        private static bool WaitFor(Func<bool> condition, int timeoutMs = 15000)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (sw.ElapsedMilliseconds > timeoutMs)
-                {
-                    return false;
-                }
-                Thread.Sleep(30);
-            }
-            return true;
         }
     }
 

@@ -62,7 +62,7 @@ namespace Ducker.Tests
             if (_sleep != null)
             {
                 _sleep.Kill();
-                Assert.True(WaitFor(() => _ducker.AudioSessions.Count == 0));
+                Assert.True(Wait.For(() => _ducker.AudioSessions.Count == 0));
                 Environment.SetEnvironmentVariable("DUCKER_AUDIO_FILE", null);
                 Directory.Delete(_dir, true);
             }
@@ -136,7 +136,7 @@ namespace Ducker.Tests
         {
             int marks = Volatile.Read(ref _marks);
             File.AppendAllText(Input, string.Join("\n", lines) + "\ntitle " + MarkerPid + " marker\n");
-            Assert.True(WaitFor(() => Volatile.Read(ref _marks) > marks), "not delivered: " + string.Join(" | ", lines));
+            Assert.True(Wait.For(() => Volatile.Read(ref _marks) > marks), "not delivered: " + string.Join(" | ", lines));
         }
 
         private static string[] Press(params string[] keys)
@@ -160,29 +160,6 @@ namespace Ducker.Tests
             }
         }
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (sw.ElapsedMilliseconds > 15000)
-                {
-                    return false;
-                }
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
-        private bool TickUntil(Func<bool> condition)
-        {
-            return WaitFor(() =>
-            {
-                _ducker.Tick();
-                return condition();
-            });
-        }
-
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -191,17 +168,17 @@ namespace Ducker.Tests
             StartDucker(true, Bind(toggle ? HotkeyEffects.ToggleDuck : HotkeyEffects.Duck, Keys.F9));
 
             Send("keydown " + F9);
-            Assert.True(TickUntil(() => Math.Abs(Session.Volume - 0.08f) < 0.005f), "ducked to 10% of 0.8");
+            Assert.True(Wait.Ticking(_ducker, () => Math.Abs(Session.Volume - 0.08f) < 0.005f), "ducked to 10% of 0.8");
             Send("keyup " + F9);
             if (toggle)
             {
                 Stopwatch sw = Stopwatch.StartNew();
-                TickUntil(() => Session.Volume > 0.1f || sw.ElapsedMilliseconds > 1000);
+                Wait.Ticking(_ducker, () => Session.Volume > 0.1f || sw.ElapsedMilliseconds > 1000);
                 Assert.True(Session.Volume < 0.1f, "still ducked after the release");
                 Send(Press(F9));
             }
 
-            Assert.True(TickUntil(() => Session.Volume == 0.8f), "faded back");
+            Assert.True(Wait.Ticking(_ducker, () => Session.Volume == 0.8f), "faded back");
         }
 
         [Fact]

@@ -109,9 +109,14 @@ namespace SelviTec
                 AddSource(mic, mic.Trigger, mic.Target);
             foreach (DuckerASC asc in _ducker.AudioSessions)
                 AddSource(asc, asc.Trigger, asc.Target);
+            ListTemplates();
+            comboBoxTemplates.Text = _ducker.Settings.CurrentTemplateName;
+        }
+
+        private void ListTemplates()
+        {
             comboBoxTemplates.Items.Clear();
             comboBoxTemplates.Items.AddRange(_ducker.Settings.TemplateDictionary.Keys.ToArray());
-            comboBoxTemplates.Text = _ducker.Settings.CurrentTemplateName;
         }
 
         private void AddSource(object source, bool trigger, bool target)
@@ -214,8 +219,7 @@ namespace SelviTec
             else if (!_ducker.Settings.AddTemplate(name, templates))
                 Logger.Log.AddEntry("Template already saved as " + _ducker.Settings.TemplateName(templates));
             _ducker.Settings.CurrentTemplateName = name;
-            comboBoxTemplates.Items.Clear();
-            comboBoxTemplates.Items.AddRange(_ducker.Settings.TemplateDictionary.Keys.ToArray());
+            ListTemplates();
             comboBoxTemplates.Text = name;
         }
 
@@ -226,8 +230,7 @@ namespace SelviTec
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
                     _ducker.SetControllerSupport(_ducker.Settings.ControllerSupport);
-                    comboBoxTemplates.Items.Clear();
-                    comboBoxTemplates.Items.AddRange(_ducker.Settings.TemplateDictionary.Keys.ToArray());
+                    ListTemplates();
                 }
             }
         }

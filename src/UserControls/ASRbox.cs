@@ -86,15 +86,10 @@ namespace UserControls
             numericLength.Value = Math.Min(Math.Max(_function.Length, numericLength.Minimum), numericLength.Maximum);
             comboBoxAttack.SelectedItem = _function.AttackFormula;
             comboBoxRelease.SelectedItem = _function.ReleaseFormula;
-            rotaryAttackPower.Value = ToKnob(_function.AttackPower);
-            rotaryReleasePower.Value = ToKnob(_function.ReleasePower);
+            rotaryAttackPower.Value = Abox.ToKnob(_function.AttackPower);
+            rotaryReleasePower.Value = Abox.ToKnob(_function.ReleasePower);
             checkBoxLimit.Checked = _function.LimitControl;
             _loading = false;
-        }
-
-        private static int ToKnob(float power)
-        {
-            return (int)Math.Round(Math.Min(Math.Max(power, 0f), 1f) * RotaryButton.MaxValue);
         }
 
         private void Edited()
@@ -237,13 +232,7 @@ namespace UserControls
         {
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Rectangle r = GraphRectangle;
-            e.Graphics.FillRectangle(Brushes.White, r);
-            for (int i = 1; i < 4; i++)
-            {
-                e.Graphics.DrawLine(Pens.Gainsboro, r.Left + i * r.Width / 4f, r.Top, r.Left + i * r.Width / 4f, r.Bottom);
-                e.Graphics.DrawLine(Pens.Gainsboro, r.Left, r.Top + i * r.Height / 4f, r.Right, r.Top + i * r.Height / 4f);
-            }
-            e.Graphics.DrawRectangle(Pens.DarkGray, r);
+            Abox.DrawGrid(e.Graphics, r);
 
             PointF first = HandlePoint(r, false);
             PointF second = HandlePoint(r, true);
@@ -254,16 +243,7 @@ namespace UserControls
                 e.Graphics.DrawLine(boundary, second.X, r.Top, second.X, r.Bottom);
             }
 
-            PointF[] points = new PointF[Math.Max(2, r.Width)];
-            for (int i = 0; i < points.Length; i++)
-            {
-                float x = i / (float)(points.Length - 1);
-                points[i] = new PointF(r.Left + x * r.Width, r.Bottom - _function.ValueAt(x) * r.Height);
-            }
-            using (Pen curve = new Pen(_curveColor, 2))
-            {
-                e.Graphics.DrawLines(curve, points);
-            }
+            Abox.DrawCurve(e.Graphics, r, _function.ValueAt);
             using (SolidBrush handle = new SolidBrush(_handleColor))
             {
                 e.Graphics.FillEllipse(handle, first.X - _handleRadius, first.Y - _handleRadius, 2 * _handleRadius, 2 * _handleRadius);
@@ -275,7 +255,6 @@ namespace UserControls
 
         private enum DragHandle { None, AttackEnd, SustainEnd }
 
-        private static Color _curveColor = Color.FromArgb(0, 120, 215);
         private static Color _handleColor = Color.DarkViolet;
         private const int _margin = 8;
         private const float _handleRadius = 5f;

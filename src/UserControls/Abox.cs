@@ -49,7 +49,10 @@ namespace UserControls
             _loading = false;
         }
 
-        private static int ToKnob(float power)
+        /// <summary>
+        /// A power from 0 to 1 as a RotaryButton value (ASRbox shares it)
+        /// </summary>
+        internal static int ToKnob(float power)
         {
             return (int)Math.Round(Math.Min(Math.Max(power, 0f), 1f) * RotaryButton.MaxValue);
         }
@@ -97,26 +100,41 @@ namespace UserControls
         {
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Rectangle r = new Rectangle(_margin, _margin, Math.Max(1, comboBoxFormula.Left - 3 * _margin), Math.Max(1, this.ClientSize.Height - 2 * _margin - this.Font.Height));
-            e.Graphics.FillRectangle(Brushes.White, r);
+            DrawGrid(e.Graphics, r);
+            DrawCurve(e.Graphics, r, _function.ValueAt);
+            TextRenderer.DrawText(e.Graphics, "Peak level", this.Font, new Point(r.Left, r.Bottom + 1), SystemColors.ControlText);
+            TextRenderer.DrawText(e.Graphics, "Gain", this.Font, new Point(r.Left + 2, r.Top + 2), SystemColors.GrayText);
+        }
+
+        /// <summary>
+        /// The white graph area with a 4 x 4 grid (ASRbox shares it)
+        /// </summary>
+        internal static void DrawGrid(Graphics g, Rectangle r)
+        {
+            g.FillRectangle(Brushes.White, r);
             for (int i = 1; i < 4; i++)
             {
-                e.Graphics.DrawLine(Pens.Gainsboro, r.Left + i * r.Width / 4f, r.Top, r.Left + i * r.Width / 4f, r.Bottom);
-                e.Graphics.DrawLine(Pens.Gainsboro, r.Left, r.Top + i * r.Height / 4f, r.Right, r.Top + i * r.Height / 4f);
+                g.DrawLine(Pens.Gainsboro, r.Left + i * r.Width / 4f, r.Top, r.Left + i * r.Width / 4f, r.Bottom);
+                g.DrawLine(Pens.Gainsboro, r.Left, r.Top + i * r.Height / 4f, r.Right, r.Top + i * r.Height / 4f);
             }
-            e.Graphics.DrawRectangle(Pens.DarkGray, r);
+            g.DrawRectangle(Pens.DarkGray, r);
+        }
 
+        /// <summary>
+        /// A function's values over 0..1, one point a pixel (ASRbox shares it)
+        /// </summary>
+        internal static void DrawCurve(Graphics g, Rectangle r, Func<float, float> valueAt)
+        {
             PointF[] points = new PointF[Math.Max(2, r.Width)];
             for (int i = 0; i < points.Length; i++)
             {
                 float x = i / (float)(points.Length - 1);
-                points[i] = new PointF(r.Left + x * r.Width, r.Bottom - _function.ValueAt(x) * r.Height);
+                points[i] = new PointF(r.Left + x * r.Width, r.Bottom - valueAt(x) * r.Height);
             }
             using (Pen curve = new Pen(_curveColor, 2))
             {
-                e.Graphics.DrawLines(curve, points);
+                g.DrawLines(curve, points);
             }
-            TextRenderer.DrawText(e.Graphics, "Peak level", this.Font, new Point(r.Left, r.Bottom + 1), SystemColors.ControlText);
-            TextRenderer.DrawText(e.Graphics, "Gain", this.Font, new Point(r.Left + 2, r.Top + 2), SystemColors.GrayText);
         }
 
         private static Color _curveColor = Color.FromArgb(0, 120, 215);
