@@ -84,7 +84,7 @@ namespace SelviTec
             {
                 try
                 {
-                    versionInformation = client.DownloadString("https://www.dropbox.com/s/example/Version_information.txt?dl=1");
+                    versionInformation = client.DownloadString(Properties.Settings.Default.VersionInformationUrl);
                 }
                 catch (WebException e)
                 {

@@ -55,7 +55,7 @@ namespace SelviTec
             comboBoxTemplates.SelectionChangeCommitted += (s, e) => _ducker.LoadSettings(comboBoxTemplates.SelectedItem as string);
             AddButton("Save template", new Point(246, 8), buttonSave_Click);
             AddButton("Settings", new Point(352, 8), buttonSettings_Click);
-            AddButton("Update", new Point(458, 8), buttonUpdate_Click);
+            AddButton("Check for updates", new Point(458, 8), buttonUpdate_Click);
             AddButton("Add trigger", new Point(8, 40), buttonAddTrigger_Click);
             AddButton("Add target", new Point(352, 40), buttonAddTarget_Click);
             triggerList1.Location = new Point(8, 70);
@@ -86,7 +86,8 @@ namespace SelviTec
             System.Windows.Forms.Button button = new System.Windows.Forms.Button();
             button.Text = text;
             button.Location = location;
-            button.Size = new Size(100, 24);
+            button.MinimumSize = new Size(100, 24);
+            button.AutoSize = true;
             button.Click += click;
             this.Controls.Add(button);
         }
@@ -238,8 +239,10 @@ namespace SelviTec
         private void buttonUpdate_Click(object sender, EventArgs e)
         {
             string reason;
-            if (!Updater.UpdateNow(Application.ExecutablePath, Application.ProductVersion, out reason))
-                Logger.Log.AddEntry("Update: " + reason);
+            if (Updater.UpdateNow(Application.ExecutablePath, Application.ProductVersion, out reason))
+                Close();
+            else
+                MessageBox.Show(this, reason, "Check for updates");
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)

@@ -1,17 +1,16 @@
 using System.Diagnostics;
-using System.Windows.Forms;
 
 namespace SelviTec
 {
     /// <summary>
-    /// Starts the updated executable and closes this one.
+    /// Starts the updated executable; the main window then closes this one.
     /// </summary>
     public static class Starter
     {
         public static void Start(string path)
         {
-            Process.Start(path);
-            Application.Exit();
+            // Updater joins the path with '\', which under Mono on Linux would give the new process the wrong folder
+            Process.Start(path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
     }
 }

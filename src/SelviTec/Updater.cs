@@ -19,7 +19,7 @@ namespace SelviTec
             _finished = false;
             try
             {
-                if (!Downloader.DownloadNewVersion(currentVersion, _name + ".new", out reason) || _cancel)
+                if (!Downloader.DownloadNewVersion(currentVersion, Path.GetDirectoryName(path) + "\\" + _name + ".new", out reason) || _cancel)
                 {
                     _finished = true;
                     UpdateFinished?.Invoke();

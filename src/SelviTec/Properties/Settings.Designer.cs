@@ -21,5 +21,14 @@ namespace SelviTec.Properties {
                 return ((string)(this["Setting"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.dropbox.com/s/example/Version_information.txt?dl=1")]
+        public string VersionInformationUrl {
+            get {
+                return ((string)(this["VersionInformationUrl"]));
+            }
+        }
     }
 }
