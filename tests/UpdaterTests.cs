@@ -11,13 +11,18 @@ namespace Ducker.Tests
     public class UpdaterTests
     {
         /// <summary>
-        /// Serves <paramref name="body"/> once on 127.0.0.1 and points the version information setting at it.
+        /// Points the version information setting at a port on 127.0.0.1 and serves <paramref name="body"/> there once; null leaves the port closed.
         /// </summary>
         private static void ServeVersionInformation(string body)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             SelviTec.Properties.Settings.Default["VersionInformationUrl"] = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/Version_information.txt";
+            if (body == null)
+            {
+                listener.Stop();
+                return;
+            }
             new Thread(() =>
             {
                 using (TcpClient client = listener.AcceptTcpClient())
@@ -35,30 +40,17 @@ namespace Ducker.Tests
         }
 
         [Theory]
-        [InlineData("1.2.0", "1.2.0;http://127.0.0.1/new.exe;0123", "Application up to date.")]
-        [InlineData("1.2.10", "1.2.9;http://127.0.0.1/new.exe;0123", "Unpublished version.")]
-        [InlineData("1.2.0", "1.1.0;http://127.0.0.1/new.exe", "Version information error.")]
+        [InlineData("1.2.0", "1.2.0;http://127.0.0.1/new.exe;0123\n", "Application up to date.")]
+        [InlineData("1.2.10", "1.2.9;http://127.0.0.1/new.exe;0123\n", "Unpublished version.")]
+        [InlineData("1.2.0", "1.1.0;http://127.0.0.1/new.exe\n", "Version information error.")]
+        [InlineData("1.2.0", null, "Version information error.")]
         public void PublishedVersionIsComparedWithTheRunningOne(string current, string published, string expected)
         {
-            ServeVersionInformation(published + "\n");
+            ServeVersionInformation(published);
             string reason;
 
             Assert.False(Downloader.DownloadNewVersion(current, Path.GetTempFileName(), out reason));
             Assert.Equal(expected, reason);
-        }
-
-        [Fact]
-        public void UnreachableVersionInformationIsAnError()
-        {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            SelviTec.Properties.Settings.Default["VersionInformationUrl"] = "http://127.0.0.1:" + port + "/Version_information.txt";
-            string reason;
-
-            Assert.False(Downloader.DownloadNewVersion("1.0.0", Path.GetTempFileName(), out reason));
-            Assert.Equal("Version information error.", reason);
         }
     }
 }
