@@ -360,6 +360,27 @@ namespace Ducker.Tests
         }
 
         [Fact]
+        public void TheSameSetIsRefusedUnderASecondNameWhetherSavedNowOrLoadedAtTheStart()
+        {
+            Start();
+            Session("a").Trigger = true;
+            Session("b").Target = true;
+            // as the main window saves: copies of the live sources' templates
+            List<TemplateDASC> Listed() => new List<TemplateDASC> { new TemplateDASC(Session("a").GetTemplate()), new TemplateDASC(Session("b").GetTemplate()) };
+            Assert.True(_ducker.Settings.AddTemplate("one", Listed()));
+            Assert.False(_ducker.Settings.AddTemplate("uno", Listed()));
+            _ducker.Settings.DefaultTemplate = "one";
+            _ducker.SaveSettings();
+
+            Start();
+            Assert.False(_ducker.Settings.AddTemplate("uno", Listed()));
+            Assert.Equal("one", _ducker.Settings.TemplateName(Listed()));
+            Session("a").TriggerThreshold = 0.37f;
+            Assert.True(_ducker.Settings.AddTemplate("uno", Listed()));
+            Assert.Equal(new[] { "one", "uno" }, _ducker.Settings.TemplateDictionary.Keys);
+        }
+
+        [Fact]
         public void SettingsAndDefaultTemplateAreBackAfterARestartAndDuckedVolumesAreGivenBack()
         {
             Start();

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -178,7 +179,7 @@ namespace DuckerLibrary
 		public int Peak_ReleaseFormula { get; set; }
 		public bool Peak_LimitControl { get; set; }
 
-		public TemplateDASC() { }
+		public TemplateDASC() { Save = true; }
 
 		public TemplateDASC(DuckerASC _asc) {
 			Save = true;
@@ -313,7 +314,7 @@ namespace DuckerLibrary
 			if (other == (TemplateDASC)null)
 				return false;
 			foreach (var prop in GetType().GetProperties()) {
-				if (!object.Equals(prop.GetValue(this), prop.GetValue(other))) {
+				if (!ValueEquals(prop.GetValue(this), prop.GetValue(other))) {
 					Logger.Log.AddEntry("Inequality: " + prop.Name +", "+ prop.GetValue(this) + " != " + prop.GetValue(other));
 					return false;
 				}
@@ -321,12 +322,17 @@ namespace DuckerLibrary
 			return true;
 		}
 
+		private static bool ValueEquals(object a, object b) {
+			return object.Equals(a, b) || (a is ICollection x && b is ICollection y && x.Cast<object>().SequenceEqual(y.Cast<object>()));
+		}
+
 		public override int GetHashCode() {
 			unchecked // Overflow is fine, just wrap
 			{
 				int hash = 17;
 				foreach (var prop in GetType().GetProperties()) {
-					hash = hash * 31 + (prop.GetValue(this)?.GetHashCode() ?? 0);
+					// lists and arrays are equal by their items (ValueEquals), so they add nothing here
+					hash = hash * 31 + (prop.GetValue(this) is ICollection ? 0 : prop.GetValue(this)?.GetHashCode() ?? 0);
 				}
 				return hash;
 			}

@@ -218,7 +218,10 @@ namespace SelviTec
             if (_ducker.Settings.TemplateDictionary.ContainsKey(name))
                 _ducker.ReplaceTemplate(name, templates);
             else if (!_ducker.Settings.AddTemplate(name, templates))
-                Logger.Log.AddEntry("Template already saved as " + _ducker.Settings.TemplateName(templates));
+            {
+                name = _ducker.Settings.TemplateName(templates);
+                Logger.Log.AddEntry("Template already saved as " + name);
+            }
             _ducker.Settings.CurrentTemplateName = name;
             ListTemplates();
             comboBoxTemplates.Text = name;
