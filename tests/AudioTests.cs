@@ -276,6 +276,26 @@ namespace Ducker.Tests
         }
 
         [Fact]
+        public void SessionAddedAfterTheDeviceIsRepluggedAppearsOnce()
+        {
+            Start();
+            List<DuckerASC> added = new List<DuckerASC>();
+            _ducker.NewSession += s => added.Add(s);
+            foreach (string state in new[] { "Unplugged", "Active", "Unplugged", "Active" })
+            {
+                _speakers["state"] = state;
+                Write();
+                Assert.True(Wait.For(() => _ducker.AudioSessions.Count == (state == "Active" ? 2 : 0)));
+            }
+
+            AddSession("c", "sleep", 1.0, 0.0);
+            Write();
+            // every manager still subscribed raises before the live one, which lists the session
+            Assert.True(Wait.For(() => added.Contains(_ducker.AudioSessions.Find(s => s.ProcessID == (int)_sessions["c"]["pid"]))));
+            Assert.Single(added, s => s.ProcessID == (int)_sessions["c"]["pid"]);
+        }
+
+        [Fact]
         public void ReturnVolumesGivesEveryDuckedSessionAndMicrophoneItsOriginalVolume()
         {
             _mic["peak"] = 0.3;

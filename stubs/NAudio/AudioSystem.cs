@@ -9,8 +9,9 @@
 // or Expired. Defaults: volume 1, peak 0, states Active, identifiers the session id. Ids are unique in the file;
 // pid must be a running process. No variable or no file means no devices; an empty file counts as being written
 // (write [] for none). The file is polled every 50 ms (and read at once by each enumerator call); on a change: a new
-// session raises its device's OnSessionCreated, a session's state or display name change reaches its registered
-// handlers, a session left out expires, a device's new state (or a new device) reaches every IMMNotificationClient,
+// session raises OnSessionCreated on its device's session managers made since the device last left, a session's
+// state or display name change reaches its registered handlers, a session left out expires, a device's new state
+// (or a new device) reaches every IMMNotificationClient,
 // a device left out becomes NotPresent, peaks take the file's values, and a volume whose file value differs from
 // the previous file value becomes the current volume (a change made elsewhere). Volumes the program sets read back
 // exactly as set. The current volume of every session and capture device is written to "<file>.volumes", one
@@ -47,7 +48,24 @@ namespace NAudio.CoreAudioApi
         public string Name { get; set; } = "";
         public string DeviceName { get; set; } = "";
         public DataFlow Flow { get; set; }
-        public DeviceState State { get; set; } = DeviceState.Active;
+        DeviceState _state = DeviceState.Active;
+
+        /// <summary>
+        /// A device that leaves takes the session managers made for it along, as Windows' die with their endpoint:
+        /// they raise no more SessionCreated; managers made after it is back do.
+        /// </summary>
+        public DeviceState State
+        {
+            get { return _state; }
+            set
+            {
+                _state = value;
+                if (value != DeviceState.Active)
+                {
+                    SessionCreated = null;
+                }
+            }
+        }
         public List<SessionEntry> Sessions { get; set; } = new List<SessionEntry>();
 
         public void RaiseSessionCreated(SessionEntry session)

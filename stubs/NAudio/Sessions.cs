@@ -1,7 +1,7 @@
 // Stand-in for NAudio's (1.10.0) AudioSessionManager, SessionCollection, AudioSessionControl and
 // SimpleAudioVolume: the sessions are those the tester's audio file lists under a device (see AudioSystem.cs);
-// a session added to the file raises OnSessionCreated, and state or display name changes reach the registered
-// IAudioSessionEventsHandler.
+// a session added to the file raises OnSessionCreated (not once the device has left), and state or display name
+// changes reach the registered IAudioSessionEventsHandler.
 using System;
 using System.Collections.Generic;
 using System.Linq;
