@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -126,6 +127,37 @@ namespace Ducker.Tests
             Assert.Equal(0.0, function.SustainLength, 4);
             Assert.Equal(0.8, function.ReleaseLength, 4);
             Assert.Equal(1f, function.DuckPercent);
+        }
+
+        // the main window hosts each list at 340x330: with more triggers than fit, the scroll bar
+        // lies inside the list, and the last entry, scrolled to, shows its whole slider and buttons
+        [Fact]
+        public void FullTriggerListKeepsScrollBarAndLastEntryInside()
+        {
+            using (var form = new Form { ClientSize = new Size(700, 560) })
+            {
+                var list = new TriggerList { Location = new Point(8, 70), Size = new Size(340, 330) };
+                form.Controls.Add(list);
+                form.Show();
+                var template = new TemplateDASC { DisplayName = "last", TriggerThreshold = 0.5f };
+                for (int i = 0; i < 4; i++)
+                    list.addTrigger(new Trigger(new TemplateDASC { DisplayName = "t" + i }));
+                list.addTrigger(new Trigger(template));
+                VScrollBar bar = list.Controls.OfType<VScrollBar>().Single();
+                bar.Value = bar.Maximum - bar.LargeChange + 1;
+
+                Trigger last = (Trigger)list._controlList.Last();
+                Rectangle shown = list.RectangleToClient(last.RectangleToScreen(last.ClientRectangle));
+                Assert.True(bar.Visible && list.ClientRectangle.Contains(bar.Bounds));
+                Assert.True(shown.Bottom <= list.ClientSize.Height && shown.Right <= bar.Left);
+                Assert.All(last.Controls.Cast<Control>().Where(c => c.Visible), c => Assert.True(last.ClientRectangle.Contains(c.Bounds), c.Name));
+
+                // a press at the entry's right edge sets the threshold to 1
+                CustomTrackBar slider = last.Controls.OfType<CustomTrackBar>().Single();
+                Raise(slider, "OnMouseDown", Mouse(last.ClientSize.Width - 1 - slider.Left, 5));
+                Raise(slider, "OnMouseUp", Mouse(last.ClientSize.Width - 1 - slider.Left, 5));
+                Assert.Equal(1f, template.TriggerThreshold);
+            }
         }
     }
 }

@@ -211,7 +211,7 @@ namespace UserControls
             // CustomTrackBar
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.Name = "CustomTrackBar";
             this.Size = new System.Drawing.Size(290, 22);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.CustomTrackBar_Paint);

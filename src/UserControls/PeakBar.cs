@@ -339,7 +339,7 @@ namespace UserControls
             // PeakBar
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.Name = "PeakBar";
             this.Size = new System.Drawing.Size(347, 150);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.PeakBar_Paint);

@@ -200,6 +200,7 @@ namespace UserControls
         void PanelSizeCheck()
         {
             panel1.Height = this.Height - 4;
+            vScrollBar1.SetBounds(this.ClientRectangle.Width - vScrollBar1.Width - 2, panel1.Top, vScrollBar1.Width, panel1.Height);
 
             if (vScrollBar1.Visible)
             {
