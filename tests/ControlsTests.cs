@@ -129,8 +129,9 @@ namespace Ducker.Tests
             Assert.Equal(1f, function.DuckPercent);
         }
 
-        // the main window hosts each list at 340x330: with more triggers than fit, the scroll bar
-        // lies inside the list, and the last entry, scrolled to, shows its whole slider and buttons
+        // the main window hosts each list at 340x330 and fills it with the default template before it is
+        // shown: with more triggers than fit, the scroll bar lies inside the list, and the last entry,
+        // scrolled to, shows its whole slider and buttons
         [Fact]
         public void FullTriggerListKeepsScrollBarAndLastEntryInside()
         {
@@ -138,11 +139,11 @@ namespace Ducker.Tests
             {
                 var list = new TriggerList { Location = new Point(8, 70), Size = new Size(340, 330) };
                 form.Controls.Add(list);
-                form.Show();
                 var template = new TemplateDASC { DisplayName = "last", TriggerThreshold = 0.5f };
                 for (int i = 0; i < 4; i++)
                     list.addTrigger(new Trigger(new TemplateDASC { DisplayName = "t" + i }));
                 list.addTrigger(new Trigger(template));
+                form.Show();
                 VScrollBar bar = list.Controls.OfType<VScrollBar>().Single();
                 bar.Value = bar.Maximum - bar.LargeChange + 1;
 

@@ -12,6 +12,8 @@ namespace UserControls
         {
             InitializeComponent();
             vScrollBar1.Visible = false;
+            // until the list is shown its scroll bar reads as hidden: lay out again what was added before
+            VisibleChanged += (s, e) => CheckControls();
         }
 
         public bool ScrollBarVisible
