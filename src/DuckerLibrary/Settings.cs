@@ -332,7 +332,7 @@ namespace DuckerLibrary
 				int hash = 17;
 				foreach (var prop in GetType().GetProperties()) {
 					// lists and arrays are equal by their items (ValueEquals), so they add nothing here
-					hash = hash * 31 + (prop.GetValue(this) is ICollection ? 0 : prop.GetValue(this)?.GetHashCode() ?? 0);
+					hash = hash * 31 + (prop.GetValue(this) is object value && !(value is ICollection) ? value.GetHashCode() : 0);
 				}
 				return hash;
 			}
