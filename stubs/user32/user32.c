@@ -7,8 +7,8 @@
  * How a tester drives it: set the environment variable DUCKER_INPUT_FILE to the path of a FIFO
  * or a regular file before the program installs a hook. The first hook installed while it is set
  * starts a thread that reads that file, for the rest of the process, line by line (a regular
- * file is followed as it grows; a FIFO is reopened after each writer closes it; a missing file
- * is waited for) and calls the installed hook procedures with the structures Windows hands them.
+ * file is followed as it grows, from what it held then on; a FIFO is reopened after each writer
+ * closes it; a missing file is waited for) and calls the installed hook procedures with the structures Windows hands them.
  * Without the variable no thread runs and no hook ever fires.
  *
  * Line format (one event per line, ended by a newline; numbers are decimal or 0x hex; blank
@@ -107,6 +107,7 @@ static intptr_t lastHandle = 0;
 static window_t windows[MAX_WINDOWS];
 static int windowCount = 0;
 static int inputStarted = 0;
+static off_t inputFrom = 0;
 static int altDown = 0;
 
 /* A window's handle is its index plus this, so 0 is never a window. */
@@ -366,6 +367,10 @@ static void *input_thread(void *arg)
         struct stat st;
         fstat(fd, &st);
         int fifo = S_ISFIFO(st.st_mode);
+        if (!fifo)
+        {
+            lseek(fd, inputFrom, SEEK_SET);
+        }
         for (;;)
         {
             ssize_t got = read(fd, buf + len, sizeof(buf) - 1 - len);
@@ -412,7 +417,8 @@ static void *input_thread(void *arg)
     return NULL;
 }
 
-/* Starts the reading thread at the first hook installed while DUCKER_INPUT_FILE is set. */
+/* Starts the reading thread at the first hook installed while DUCKER_INPUT_FILE is set; a regular
+   file is read from its end then, as no key goes down before the program is there to see it. */
 static intptr_t add_hook(int type, uint32_t eventMin, uint32_t eventMax, void *proc)
 {
     intptr_t handle = 0;
@@ -430,6 +436,8 @@ static intptr_t add_hook(int type, uint32_t eventMin, uint32_t eventMax, void *p
     const char *path = getenv("DUCKER_INPUT_FILE");
     if (!inputStarted && path != NULL && path[0] != '\0')
     {
+        struct stat st;
+        inputFrom = stat(path, &st) == 0 && S_ISREG(st.st_mode) ? st.st_size : 0;
         pthread_t thread;
         if (pthread_create(&thread, NULL, input_thread, strdup(path)) == 0)
         {
