@@ -8,7 +8,8 @@
  * or a regular file before the program installs a hook. The first hook installed while it is set
  * starts a thread that reads that file, for the rest of the process, line by line (a regular
  * file is followed as it grows, from what it held then on; a FIFO is reopened after each writer
- * closes it; a missing file is waited for) and calls the installed hook procedures with the structures Windows hands them.
+ * closes it; a missing file is waited for) and calls the installed hook procedures with the
+ * structures Windows hands them.
  * Without the variable no thread runs and no hook ever fires.
  *
  * Line format (one event per line, ended by a newline; numbers are decimal or 0x hex; blank
