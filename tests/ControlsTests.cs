@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -59,6 +60,45 @@ namespace Ducker.Tests
 
             Assert.Equal(recorded, field.Hotkey.Hotkey.Key);
             Assert.Equal(Keys.None, field.Hotkey.Hotkey.Modifiers);
+        }
+
+        // an editor given only a keyboard or mouse hotkey has no controller hotkey to switch on or off
+        [Fact]
+        public void HotkeyEditorWithoutControllerHotkeySwitchesSourceBothWays()
+        {
+            var editor = new ControllerHotkeyControl();
+            var hotkey = new MouseKeyboardHotkey();
+            editor.SetHotkey(hotkey);
+            ComboBox source = editor.Controls.OfType<ComboBox>().Single(c => c.Name == "comboBox_Source");
+
+            source.SelectedItem = HotkeySource.Controller.ToString();
+            Assert.False(hotkey.Active);
+            source.SelectedItem = HotkeySource.KeyboardOrMouse.ToString();
+            Assert.True(hotkey.Active);
+        }
+
+        // the swap list edits the hotkey of the chosen source, and a switch leaves each hotkey its own list
+        [Fact]
+        public void SwapTemplateListEditsTheChosenSourcesHotkeyAndKeepsTheOthersList()
+        {
+            var set = new Settings(true);
+            set.TemplateDictionary["one"] = new List<TemplateDASC>();
+            set.TemplateDictionary["two"] = new List<TemplateDASC>();
+            var controller = new ControllerHotkey { Effect = HotkeyEffects.SwapTemplate, Templates = new List<string> { "two" } };
+            var editor = new ControllerHotkeyControl();
+            editor.SetSettings(set);
+            editor.SetHotkey(controller);
+            ComboBox source = editor.Controls.OfType<ComboBox>().Single(c => c.Name == "comboBox_Source");
+            ProfileSelectorList list = editor.Controls.OfType<ProfileSelectorList>().Single();
+
+            source.SelectedItem = HotkeySource.KeyboardOrMouse.ToString();
+            list.AddCombobox("one");
+            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list.Controls.OfType<ComboBox>().Single(), new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { "one" }, editor.GetMouseKeyboardHotkey().Templates);
+
+            source.SelectedItem = HotkeySource.Controller.ToString();
+            Assert.Equal(new[] { "two" }, controller.Templates);
+            Assert.Equal(new[] { "one" }, editor.GetMouseKeyboardHotkey().Templates);
         }
 
         [Fact]

@@ -412,7 +412,11 @@ namespace UserControls
             if (isController == HotkeySource.Controller)
             {
                 this.hotkeyControl1.Visible = false;
-                this._ch.Active = true;
+                if (this._ch != null)
+                {
+                    this._ch.Active = true;
+                    this.profileSelectorList1.SetHotkey(this._ch);
+                }
                 this.hotkeyControl1.Hotkey.Active = false;
             }
             else
@@ -423,8 +427,12 @@ namespace UserControls
                 this.comboBox_Subtype2.Visible = false;
                 this.comboBox_Type.Visible = false;
                 this.numericUpDown_ComparisonTarget.Visible = false;
-                this._ch.Active = false;
+                if (this._ch != null)
+                {
+                    this._ch.Active = false;
+                }
                 this.hotkeyControl1.Hotkey.Active = true;
+                this.profileSelectorList1.SetHotkey(this.hotkeyControl1.Hotkey);
             }
             SetProfileSelectorLocations();
             this.Height = GetLowestControl();

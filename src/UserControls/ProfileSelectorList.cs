@@ -39,6 +39,7 @@ namespace UserControls
             {
                 var savedTemplates = th.Templates;
                 while (RemoveCombobox()) ;
+                th.Templates = savedTemplates;
                 foreach (String template in savedTemplates)
                 {
                     AddCombobox(template);
