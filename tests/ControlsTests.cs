@@ -102,6 +102,19 @@ namespace Ducker.Tests
         }
 
         [Fact]
+        public void TemplateListMadeFromADictionaryDeletesTheChosenTemplate()
+        {
+            var dictionary = new Dictionary<string, List<TemplateDASC>> { ["one"] = new List<TemplateDASC>(), ["two"] = new List<TemplateDASC>() };
+            var settings = new TemplateSettings("one", dictionary);
+            ListBox list = settings.Controls.OfType<ListBox>().Single();
+
+            list.SelectedIndex = 1;
+            Raise(settings.Controls.OfType<System.Windows.Forms.Button>().Single(), "OnClick", EventArgs.Empty);
+            Assert.Equal(new[] { "two" }, settings.ToRemove());
+            Assert.Single(list.Items);
+        }
+
+        [Fact]
         public void TriggerSliderMovesThresholdAndSecondThumbOnlyWhenDynamic()
         {
             var template = new TemplateDASC { DisplayName = "t", TriggerThreshold = 0.2f, DynamicThreshold = 0.3f };

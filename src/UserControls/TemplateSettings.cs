@@ -35,8 +35,9 @@ namespace UserControls
             foreach (KeyValuePair<string, List<TemplateDASC>> d in _TemplateDictionary)
             {
                 comboBoxDefaultTemplate.Items.Add(d.Key);
-                listBox1.Items.Add(d.Key);
+                listBox1.Items.Add(d);
             }
+            listBox1.DisplayMember = "Key";
 
             if (_TemplateDictionary.ContainsKey(defaultTemplateName))
             {
@@ -111,6 +112,10 @@ namespace UserControls
                 {
                     comboBoxDefaultTemplate.Items.Remove(DefaultTemplateName);
                     this.DefaultTemplateName = "";
+                }
+                else
+                {
+                    comboBoxDefaultTemplate.Items.Remove(item.Key);
                 }
             }
         }
