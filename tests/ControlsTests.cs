@@ -114,6 +114,22 @@ namespace Ducker.Tests
             Assert.Single(list.Items);
         }
 
+        // a bar squeezed to no width (a minimized window) draws its gradient again once it is back
+        [Fact]
+        public void PeakBarGradientIsBackAfterTheBarHadNoWidth()
+        {
+            var bar = new PeakBar { Type = PeakBar.BarType.Gradient, Size = new Size(100, 10) };
+            bar.Width = 0;
+            bar.Width = 100;
+            using (var bm = new Bitmap(100, 10))
+            {
+                using (Graphics g = Graphics.FromImage(bm))
+                    bar.Draw(g, 1f);
+                Color right = bm.GetPixel(95, 5);
+                Assert.True(right.R > 200 && right.G < 60, right.ToString());
+            }
+        }
+
         [Fact]
         public void TriggerSliderMovesThresholdAndSecondThumbOnlyWhenDynamic()
         {

@@ -31,6 +31,11 @@ namespace UserControls
         private void ScaleGradientBrushes()
         {
             int newWidth = this.ClientRectangle.Width;
+            // no width to scale to (e.g. a minimized window): keep the brushes for the last width
+            if (newWidth == 0)
+            {
+                return;
+            }
 
             if (_gradientBrush == null || _tripleGradientBrush == null)
             {
