@@ -114,6 +114,22 @@ namespace Ducker.Tests
             Assert.Single(list.Items);
         }
 
+        // a knob set from code shows its new value
+        [Fact]
+        public void KnobSetFromCodeIsRepainted()
+        {
+            using (var form = new Form())
+            {
+                var knob = new RotaryButton();
+                form.Controls.Add(knob);
+                form.Show();
+                int invalidated = 0;
+                knob.Invalidated += (s, e) => invalidated++;
+                knob.Value = 900;
+                Assert.True(invalidated > 0);
+            }
+        }
+
         // a bar squeezed to no width (a minimized window) draws its gradient again once it is back
         [Fact]
         public void PeakBarGradientIsBackAfterTheBarHadNoWidth()

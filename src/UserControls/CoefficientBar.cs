@@ -25,6 +25,7 @@ namespace UserControls
             set
             {
                 _value = value;
+                this.Invalidate();
             }
         }
 

@@ -132,6 +132,7 @@ namespace UserControls
         {
             label1.Text = (100 * _value / MaxValue).ToString();
             label1.Location = new Point(Width / 2 - label1.Width / 2, Height / 2 - label1.Height / 2);
+            this.Invalidate();
         }
 
         private void CalculateAndDraw()
