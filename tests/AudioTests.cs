@@ -275,6 +275,21 @@ namespace Ducker.Tests
             Assert.True(Wait.For(() => _ducker.AudioSessions.Count == 2 && _ducker.Mics.Count == 1));
         }
 
+        // the session's process ends between the session being listed and the user adding it as a trigger
+        [Fact]
+        public void TriggerIsMadeForASessionWhoseProcessHasJustEnded()
+        {
+            Start();
+            DuckerASC a = Session("a");
+            bool closed = false;
+            _ducker.ProcessClosed += s => closed = true;
+            _processes[0].Kill();
+            Assert.True(Wait.For(() => closed));
+
+            var trigger = new UserControls.Trigger(a);
+            Assert.Same(a, trigger.Source);
+        }
+
         [Fact]
         public void SessionAddedAfterTheDeviceIsRepluggedAppearsOnce()
         {

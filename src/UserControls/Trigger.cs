@@ -222,9 +222,9 @@ namespace UserControls
             }
             else
             {
-                using (Process p = Process.GetProcessById(_asc.ProcessID))
+                try
                 {
-                    try
+                    using (Process p = Process.GetProcessById(_asc.ProcessID))
                     {
                         Icon ico = Icon.ExtractAssociatedIcon(p.MainModule.FileName);
                         if (ico != null)
@@ -232,10 +232,10 @@ namespace UserControls
                             pictureBoxWI1.Image = ico.ToBitmap();
                         }
                     }
-                    catch
-                    {
-                        pictureBoxWI1.Image = Properties.Resources.speaker;
-                    }
+                }
+                catch
+                {
+                    pictureBoxWI1.Image = Properties.Resources.speaker;
                 }
             }
         }
