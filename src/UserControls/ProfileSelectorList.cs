@@ -89,6 +89,7 @@ namespace UserControls
             {
                 this.Height += -(ctrl.Height + 3);
                 this.Controls.Remove(ctrl);
+                ctrl.Dispose();
                 SetHotkeyTemplates();
                 return true;
             }

@@ -193,6 +193,7 @@ namespace UserControls
                         if (ico != null)
                         {
                             pictureBoxWI1.Image = ico.ToBitmap();
+                            ico.Dispose();
                         }
                     }
                 }
@@ -319,10 +320,16 @@ namespace UserControls
             if (_asc != null)
             {
                 _asc.Target = false;
+                _asc.NameChanged -= _asc_NameChanged;
+                _asc.ProcessClosed -= _asc_ProcessClosed;
+                _asc.ParentRemoved -= _asc_ParentRemoved;
+                _asc.MinMaxChanged -= _asc_MinMaxChanged;
             }
             else if(_mic != null)
             {
                 _mic.Target = false;
+                _mic.DeviceRemoved -= _mic_DeviceRemoved;
+                _mic.MinMaxChanged -= _mic_MinMaxChanged;
             }
             if (_template != null)
             {
@@ -342,27 +349,27 @@ namespace UserControls
 
         private void _mic_DeviceRemoved()
         {
-            _mic = null;
+            InvokeAction(new Action(() => _mic = null));
             Disable();
         }
 
         private void _asc_ParentRemoved()
         {
-            _asc = null;
+            InvokeAction(new Action(() => _asc = null));
             Disable();
         }
 
         private void _asc_ProcessClosed(DuckerASC dasc)
         {
-            _asc = null;
+            InvokeAction(new Action(() => _asc = null));
             Disable();
         }
 
         private void Disable()
         {
-            this.pictureBoxWI1.Image = UserControls.Properties.Resources.na;
             InvokeAction(new Action(() =>
             {
+                this.pictureBoxWI1.Image = UserControls.Properties.Resources.na;
                 this.label1.Text = _template.DisplayName;
                 this.BackColor = _naColor;
             }));

@@ -142,28 +142,28 @@ namespace UserControls
 
         void _mic_DeviceRemoved()
         {
-            _mic = null;
+            InvokeAction(new Action(() => _mic = null));
             Disable();
         }
 
 
         void _asc_ParentRemoved()
         {
-            _asc = null;
+            InvokeAction(new Action(() => _asc = null));
             Disable();
         }
 
         void _asc_ProcessClosed(DuckerASC dasc)
         {
-            _asc = null;
+            InvokeAction(new Action(() => _asc = null));
             Disable();
         }
 
         private void Disable()
         {
-            pictureBoxWI1.Image = Properties.Resources.na;
             InvokeAction(new Action(() =>
             {
+                pictureBoxWI1.Image = Properties.Resources.na;
                 label1.Text = _template.DisplayName;
                 this.BackColor = _naColor;
             }));
@@ -230,6 +230,7 @@ namespace UserControls
                         if (ico != null)
                         {
                             pictureBoxWI1.Image = ico.ToBitmap();
+                            ico.Dispose();
                         }
                     }
                 }
@@ -294,10 +295,14 @@ namespace UserControls
             if (_asc != null)
             {
                 _asc.Trigger = false;
+                _asc.ProcessClosed -= _asc_ProcessClosed;
+                _asc.ParentRemoved -= _asc_ParentRemoved;
+                _asc.NameChanged -= _asc_NameChanged;
             }
             else if (_mic != null)
             {
                 _mic.Trigger = false;
+                _mic.DeviceRemoved -= _mic_DeviceRemoved;
             }
             if (_template != null)
             {
