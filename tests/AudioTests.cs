@@ -415,6 +415,19 @@ namespace Ducker.Tests
             Assert.Equal(new[] { "one", "uno" }, _ducker.Settings.TemplateDictionary.Keys);
         }
 
+        // identifiers ticked for a session after its template is saved and loaded change the session, not the saved template
+        [Fact]
+        public void SavedTemplateKeepsItsIdentifiersWhenTheSessionsChange()
+        {
+            Start();
+            Session("a").Trigger = true;
+            Assert.True(_ducker.Settings.AddTemplate("one", new List<TemplateDASC> { new TemplateDASC(Session("a").GetTemplate()) }));
+            _ducker.LoadSettings("one");
+            Session("a").SelectedIdentifiers.Add("ProcessName");
+
+            Assert.Equal(new[] { "SessionIdentifier" }, _ducker.Settings.TemplateDictionary["one"][0].IDType);
+        }
+
         [Fact]
         public void SettingsAndDefaultTemplateAreBackAfterARestartAndDuckedVolumesAreGivenBack()
         {

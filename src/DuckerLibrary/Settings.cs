@@ -269,7 +269,7 @@ namespace DuckerLibrary
 		public TemplateDASC(TemplateDASC source) {
 			Save = true;
 			DisplayName = source.DisplayName;
-			IDType = source.IDType;
+			IDType = source.IDType?.ToList();
 			TemplateID = source.TemplateID;
 			isMicrophone = source.isMicrophone;
 			Trigger = source.Trigger;
