@@ -23,6 +23,12 @@ namespace Ducker.Tests
             return new MouseEventArgs(button, 1, x, y, 0);
         }
 
+        // a private field, such as a dialog's control, by its name
+        internal static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+        }
+
         [Fact]
         public void HotkeyEditorRecordsKeyChordThenMouseButton()
         {
@@ -188,6 +194,26 @@ namespace Ducker.Tests
             Assert.Equal(-1f, control.GetInputCoefficients()[1]);
             Assert.Equal(oldValues, old);
             Assert.Equal(1, changed);
+        }
+
+        // the settings of an entry that waits for its source edit its template entry; closed without
+        // Confirm, the dialog gives the entry back as it was
+        [Fact]
+        public void WaitingTriggerSettingsClosedWithoutConfirmAreUndone()
+        {
+            var filter = new PeakFilter(true);
+            var template = new TemplateDASC { DisplayName = "t", TriggerThreshold = 0.5f, Multiplier = filter.Multiplier, InputCoefficients = filter.InputCoefficients, OutputCoefficients = filter.OutputCoefficients };
+            using (var dialog = new SelviTec.NewTrigger(new Trigger(template)))
+            {
+                dialog.Show();
+                Field<CheckBox>(dialog, "checkBoxDynamic").Checked = true;
+                Field<TabPage>(dialog, "tabPage4").Controls.OfType<CheckBox>().Last().Checked = true;
+                Assert.True(template.DynamicOn);
+                Assert.Equal(new[] { "SessionIdentifier", "ProcessName" }, template.IDType);
+                dialog.Close();
+            }
+            Assert.False(template.DynamicOn);
+            Assert.Equal(new[] { "SessionIdentifier" }, template.IDType);
         }
 
         [Fact]

@@ -516,6 +516,9 @@ namespace SelviTec
                     (PreviousSelection as DuckerLibrary.DuckerASC).LoadSettings(template);
                 else if (PreviousSelection.GetType() == typeof(DuckerLibrary.Microphone))
                     (PreviousSelection as DuckerLibrary.Microphone).LoadSettings(template);
+                else if (PreviousSelection.GetType() == typeof(DuckerLibrary.TemplateDASC))
+                    foreach (var prop in typeof(DuckerLibrary.TemplateDASC).GetProperties())
+                        prop.SetValue(PreviousSelection, prop.GetValue(template));
             }
             timer1.Stop();
             timer1.Dispose();
