@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using DuckerLibrary;
 using Newtonsoft.Json;
 using Xunit;
@@ -426,6 +427,25 @@ namespace Ducker.Tests
             Session("a").SelectedIdentifiers.Add("ProcessName");
 
             Assert.Equal(new[] { "SessionIdentifier" }, _ducker.Settings.TemplateDictionary["one"][0].IDType);
+        }
+
+        // the add-trigger dialog shows the mode (Default or Advanced) of each source chosen in it
+        [Fact]
+        public void AddTriggerDialogShowsTheModeOfTheChosenSource()
+        {
+            Start();
+            Session("a").DefaultTrigger = true;
+            using (var dialog = new SelviTec.NewTrigger(_ducker.AudioSessions, new List<Microphone>()))
+            {
+                dialog.Show();
+                foreach (DuckerASC chosen in new[] { Session("b"), Session("a"), Session("b") })
+                {
+                    ControlsTests.Field<ComboBox>(dialog, "comboBox1").SelectedItem = chosen;
+                    Assert.Equal(chosen.DefaultTrigger, ControlsTests.Field<RadioButton>(dialog, "radioButton1").Checked);
+                    Assert.NotEqual(chosen.DefaultTrigger, ControlsTests.Field<RadioButton>(dialog, "radioButton2").Checked);
+                }
+            }
+            Assert.True(Session("a").DefaultTrigger && !Session("b").DefaultTrigger);
         }
 
         [Fact]

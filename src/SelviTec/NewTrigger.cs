@@ -418,6 +418,8 @@ namespace SelviTec
                     asRbox1.Function = duckerASC.Function;
                     abox1.Function = duckerASC.PeakFunction;
                     peakSmoothingControl1.SetFilter(duckerASC.Filter);
+                    radioButton1.Checked = duckerASC.DefaultTrigger;
+                    radioButton2.Checked = !duckerASC.DefaultTrigger;
                     template = duckerASC.GetTemplate();
                 }
                 else if (getSelectedSource().GetType() == typeof(DuckerLibrary.Microphone))
@@ -434,6 +436,8 @@ namespace SelviTec
                     asRbox1.Function = mic.Function;
                     abox1.Function = mic.PeakFunction;
                     peakSmoothingControl1.SetFilter(mic.Filter);
+                    radioButton1.Checked = mic.DefaultTrigger;
+                    radioButton2.Checked = !mic.DefaultTrigger;
                     template = mic.GetTemplate();
                 }
                 else
