@@ -448,6 +448,24 @@ namespace Ducker.Tests
             Assert.True(Session("a").DefaultTrigger && !Session("b").DefaultTrigger);
         }
 
+        // the add-target dialog follows the volume range of the chosen source only, and of none once closed
+        [Fact]
+        public void AddTargetDialogLetsGoOfTheSourcesItShowed()
+        {
+            Start();
+            using (var dialog = new SelviTec.NewTarget(_ducker.AudioSessions, _ducker.Mics))
+            {
+                dialog.Show();
+                foreach (DuckerASC chosen in new[] { Session("a"), Session("b") })
+                    ControlsTests.Field<ComboBox>(dialog, "comboBox1").SelectedItem = chosen;
+                Assert.Null(ControlsTests.Field<Delegate>(_ducker.Mics[0], "MinMaxChanged"));
+                Assert.Null(ControlsTests.Field<Delegate>(Session("a"), "MinMaxChanged"));
+                Assert.NotNull(ControlsTests.Field<Delegate>(Session("b"), "MinMaxChanged"));
+                dialog.Close();
+            }
+            Assert.Null(ControlsTests.Field<Delegate>(Session("b"), "MinMaxChanged"));
+        }
+
         [Fact]
         public void SettingsAndDefaultTemplateAreBackAfterARestartAndDuckedVolumesAreGivenBack()
         {

@@ -271,10 +271,12 @@ namespace SelviTec
                 if (PreviousSelection.GetType() == typeof(DuckerASC))
                 {
                     (PreviousSelection as DuckerASC).LoadSettings(template);
+                    (PreviousSelection as DuckerASC).MinMaxChanged -= MinMaxChanged;
                 } 
                 else if (PreviousSelection.GetType() == typeof(Microphone))
                 {
                     (PreviousSelection as Microphone).LoadSettings(template);
+                    (PreviousSelection as Microphone).MinMaxChanged -= MinMaxChanged;
                 }
             }
             if (GetSelected() != null)
@@ -355,6 +357,10 @@ namespace SelviTec
                     }
                 }
             }
+            if (PreviousSelection is DuckerASC)
+                (PreviousSelection as DuckerASC).MinMaxChanged -= MinMaxChanged;
+            else if (PreviousSelection is Microphone)
+                (PreviousSelection as Microphone).MinMaxChanged -= MinMaxChanged;
             timer1.Stop();
             timer1.Dispose();
         }
