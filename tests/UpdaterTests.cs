@@ -1,8 +1,11 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using SelviTec;
 using Xunit;
 
@@ -39,6 +42,24 @@ namespace Ducker.Tests
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// Answers the update question with Yes once it is asked, after running <paramref name="first"/>.
+        /// </summary>
+        private static void AnswerYes(Action first)
+        {
+            EventHandler idle = null;
+            idle = (s, e) =>
+            {
+                CustomMessageBox box = Application.OpenForms.OfType<CustomMessageBox>().FirstOrDefault();
+                if (box == null)
+                    return;
+                Application.Idle -= idle;
+                first();
+                box.DialogResult = DialogResult.Yes;
+            };
+            Application.Idle += idle;
+        }
+
         [Theory]
         [InlineData("1.2.0", "1.2.0;http://127.0.0.1/new.exe;0123\n", "Application up to date.")]
         [InlineData("1.2.10", "1.2.9;http://127.0.0.1/new.exe;0123\n", "Unpublished version.")]
@@ -51,6 +72,26 @@ namespace Ducker.Tests
 
             Assert.False(Downloader.DownloadNewVersion(current, Path.GetTempFileName(), out reason));
             Assert.Equal(expected, reason);
+        }
+
+        // when the new file cannot be put in the program's place (here a folder of that name is in the way,
+        // where Windows would have a locked file), the program, under another name, keeps its own
+        [Fact]
+        public void UpdateThatCannotPutTheNewFileInPlaceLeavesTheProgramAsItWas()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ducker-update-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "Selvetix's Ducker.exe"));
+            string exe = Path.Combine(dir, "Ducker.exe"), served = Path.Combine(dir, "served.exe");
+            File.WriteAllText(exe, "1.2.0");
+            File.WriteAllText(served, "1.3.0");
+            ServeVersionInformation("1.3.0;file://" + served + ";" + CheckSum.GetMD5HashFromFile(served) + "\n");
+            AnswerYes(() => { });
+            string reason;
+
+            Assert.False(Updater.UpdateNow(exe, "1.2.0", out reason));
+            Assert.Equal("1.2.0", File.ReadAllText(exe));
+            Assert.False(File.Exists(Path.Combine(dir, "Selvetix's Ducker.exe.old")));
+            Directory.Delete(dir, true);
         }
     }
 }

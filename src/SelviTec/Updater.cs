@@ -41,6 +41,10 @@ namespace SelviTec
             catch (Exception e)
             {
                 Logger.Log.AddEntry(e.Message);
+                if (!File.Exists(path) && File.Exists(Path.GetDirectoryName(path) + "\\" + tempName))
+                {
+                    File.Move(Path.GetDirectoryName(path) + "\\" + tempName, path);
+                }
                 reason = e.Message;
                 _finished = true;
                 UpdateFinished?.Invoke();
