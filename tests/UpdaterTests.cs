@@ -74,6 +74,20 @@ namespace Ducker.Tests
             Assert.Equal(expected, reason);
         }
 
+        [Fact]
+        public void UpdateAfterACancelledOneGoesAhead()
+        {
+            string reason;
+            ServeVersionInformation("1.3.0;http://127.0.0.1/new.exe;0123\n");
+            AnswerYes(Updater.Cancel);
+            Assert.False(Updater.UpdateNow(Path.GetTempFileName(), "1.2.0", out reason));
+            Assert.Equal("Cancelled", reason);
+
+            ServeVersionInformation("1.2.0;http://127.0.0.1/new.exe;0123\n");
+            Assert.False(Updater.UpdateNow(Path.GetTempFileName(), "1.2.0", out reason));
+            Assert.Equal("Application up to date.", reason);
+        }
+
         // when the new file cannot be put in the program's place (here a folder of that name is in the way,
         // where Windows would have a locked file), the program, under another name, keeps its own
         [Fact]

@@ -12,6 +12,7 @@ namespace SelviTec
         public static bool DownloadNewVersion(string currentVersion, string name, out string reason)
         {
             _name = name;
+            _cancel = false;
             if (_cancel)
             {
                 reason = "Cancelled";

@@ -17,6 +17,7 @@ namespace SelviTec
         public static bool UpdateNow(string path, string currentVersion, out string reason)
         {
             _finished = false;
+            _cancel = false;
             try
             {
                 if (!Downloader.DownloadNewVersion(currentVersion, Path.GetDirectoryName(path) + "\\" + _name + ".new", out reason) || _cancel)
