@@ -83,6 +83,7 @@ namespace SelviTec
             foreach (var box in prevBoxes)
             {
                 this.Controls.Remove(box);
+                box.Dispose();
             }
             prevBoxes.Clear();
             for (int i = 0; i < DuckerASC.IdentifierTypes.Length; i++)

@@ -72,6 +72,8 @@ namespace SelviTec
 
         void LoadIdentifier(List<string> selectedIdentifiers)
         {
+            foreach (CheckBox box in tabPage4.Controls.OfType<CheckBox>().ToList())
+                box.Dispose();
             tabPage4.Controls.Clear();
             for (int i = 0; i < DuckerLibrary.DuckerASC.IdentifierTypes.Length; i++)
             {
