@@ -20,7 +20,7 @@ namespace SelviTec
             }
             string version = GetVersionInformationFromDropbox();
 
-            version = version.Replace(System.Environment.NewLine, "");
+            version = version.Replace("\r", "").Replace("\n", "");
 
             string[] details = version.Split(';');
 
@@ -154,13 +154,13 @@ namespace SelviTec
             string[] foo = version.Split('.');
             string[] bar = otherVersion.Split('.');
 
-            int df = System.Math.Min(foo.Length, bar.Length);
+            int df = System.Math.Max(foo.Length, bar.Length);
 
             for (int i = 0; i < df; i++)
             {
                 int fooInt = 0;
                 int barInt = 0;
-                if (int.TryParse(foo[i], out fooInt) && int.TryParse(bar[i], out barInt))
+                if (int.TryParse(i < foo.Length ? foo[i] : "0", out fooInt) && int.TryParse(i < bar.Length ? bar[i] : "0", out barInt))
                 {
                     if (fooInt > barInt)
                     {
