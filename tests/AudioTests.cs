@@ -312,6 +312,79 @@ namespace Ducker.Tests
         }
 
         [Fact]
+        public void TickingGoesOnWhileTheDeviceIsUnpluggedAndPluggedInAgain()
+        {
+            Start();
+
+            Assert.Null(TickingThrough(() =>
+            {
+                for (int i = 0; i < 10; i++)
+                {
+                    foreach (string state in new[] { "Unplugged", "Active" })
+                    {
+                        _speakers["state"] = state;
+                        Write();
+                        Assert.True(Wait.For(() => _ducker.AudioSessions.Count == (state == "Active" ? 2 : 0)));
+                    }
+                }
+            }));
+        }
+
+        [Fact]
+        public void TickingGoesOnWhileSessionsComeAndTheirProcessesEnd()
+        {
+            Start();
+
+            Assert.Null(TickingThrough(() =>
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    AddSession("c" + i, "sleep", 1.0, 0.0);
+                    Write();
+                    Assert.True(Wait.For(() => _ducker.AudioSessions.Count == 3));
+                    _processes.Last().Kill();
+                    Assert.True(Wait.For(() => _ducker.AudioSessions.Count == 2));
+                    _sessions.Remove("c" + i);
+                }
+            }));
+        }
+
+        /// <summary>
+        /// Runs the worker's loop without its pause on a thread of its own while the changes are made, so each
+        /// change comes while Tick runs; gives back what Tick threw, if anything.
+        /// </summary>
+        private Exception TickingThrough(Action changes)
+        {
+            Exception error = null;
+            bool done = false;
+            Thread worker = new Thread(() =>
+            {
+                try
+                {
+                    while (!done)
+                    {
+                        _ducker.Tick();
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            });
+            worker.Start();
+            try
+            {
+                changes();
+            }
+            finally
+            {
+                done = true;
+                worker.Join();
+            }
+            return error;
+        }
+
+        [Fact]
         public void ReturnVolumesGivesEveryDuckedSessionAndMicrophoneItsOriginalVolume()
         {
             _mic["peak"] = 0.3;

@@ -82,42 +82,46 @@ namespace DuckerLibrary
 
         private void OnDeviceStateChangedEvent(string deviceId, DeviceState newState)
         {
-            switch (newState)
+            // not while Tick walks the device lists
+            lock (_asmList)
             {
-                case DeviceState.Disabled:
-                case DeviceState.NotPresent:
-                case DeviceState.Unplugged:
-                    {
-                        for (int i = 0; i < _asmList.Count; i++)
+                switch (newState)
+                {
+                    case DeviceState.Disabled:
+                    case DeviceState.NotPresent:
+                    case DeviceState.Unplugged:
                         {
-                            if (_asmList[i].ID == deviceId)
+                            for (int i = 0; i < _asmList.Count; i++)
                             {
-                                DeviceRemoved?.Invoke(_asmList[i]);
-                                _asmList[i].Dispose();
-                                _asmList.RemoveAt(i);
-                                return;
+                                if (_asmList[i].ID == deviceId)
+                                {
+                                    DeviceRemoved?.Invoke(_asmList[i]);
+                                    _asmList[i].Dispose();
+                                    _asmList.RemoveAt(i);
+                                    return;
+                                }
                             }
-                        }
 
-                        for (int i = 0; i < _microphones.Count; i++)
-                        {
-                            if (_microphones[i].ID == deviceId)
+                            for (int i = 0; i < _microphones.Count; i++)
                             {
-                                DeviceRemoved?.Invoke(_microphones[i]);
-                                _microphones[i].Dispose();
-                                _microphones.RemoveAt(i);
-                                break;
+                                if (_microphones[i].ID == deviceId)
+                                {
+                                    DeviceRemoved?.Invoke(_microphones[i]);
+                                    _microphones[i].Dispose();
+                                    _microphones.RemoveAt(i);
+                                    break;
+                                }
                             }
                         }
-                    }
-                    break;
-                default:
-                    if (newState == DeviceState.Active)
-                    {
-                        SetPlayback(deviceId);
-                        SetMics(deviceId);
-                    }
-                    break;
+                        break;
+                    default:
+                        if (newState == DeviceState.Active)
+                        {
+                            SetPlayback(deviceId);
+                            SetMics(deviceId);
+                        }
+                        break;
+                }
             }
         }
 
@@ -629,73 +633,76 @@ namespace DuckerLibrary
         /// </summary>
         public void Tick()
         {
-            for (int i = 0; i < _asmList.Count; i++)
-            {
-                _asmList[i].Logic();
-            }
-
-            for (int i = 0; i < _microphones.Count; i++)
-            {
-                // check peak
-                if (_microphones[i].DefaultTrigger)
-                {
-                    _microphones[i].PeakLogic(_set.TriggerPeakFunction);
-                }
-                else
-                {
-                    _microphones[i].PeakLogic();
-                }
-                _microphones[i].CheckInterrupt();
-            }
-            List<DuckFunction> duckFunction = new List<DuckFunction>();
-            if (_duckHotkeyPressed || _toggleDuck)
-            {
-                duckFunction.Add(_set.TriggerDuckFunction);
-            }
-            for (int i = 0; i < _asmList.Count; i++)
-            {
-                duckFunction.AddRange(_asmList[i].GetDuckFunctions());
-            }
-            for (int i = 0; i < _microphones.Count; i++)
-            {
-                if (_microphones[i].ThresholdExeeded() && _microphones[i].Trigger && _microphones[i].TriggerOn)
-                {
-                    if (_microphones[i].DefaultTrigger)
-                    {
-                        duckFunction.Add(_set.TriggerDuckFunction);
-                    }
-                    else
-                    {
-                        duckFunction.Add(_microphones[i].GetDuckFunction());
-                    }
-                }
-            }
-            for (int i = 0; i < duckFunction.Count; i++)
-            {
-                if (duckFunction[i] == null)
-                {
-                    duckFunction.RemoveAt(i);
-                    i--;
-                }
-            }
-            if (_ducking)
+            lock (_asmList)
             {
                 for (int i = 0; i < _asmList.Count; i++)
                 {
-                    _asmList[i].Duck(duckFunction, Settings.DuckAll);
+                    _asmList[i].Logic();
+                }
+
+                for (int i = 0; i < _microphones.Count; i++)
+                {
+                    // check peak
+                    if (_microphones[i].DefaultTrigger)
+                    {
+                        _microphones[i].PeakLogic(_set.TriggerPeakFunction);
+                    }
+                    else
+                    {
+                        _microphones[i].PeakLogic();
+                    }
+                    _microphones[i].CheckInterrupt();
+                }
+                List<DuckFunction> duckFunction = new List<DuckFunction>();
+                if (_duckHotkeyPressed || _toggleDuck)
+                {
+                    duckFunction.Add(_set.TriggerDuckFunction);
+                }
+                for (int i = 0; i < _asmList.Count; i++)
+                {
+                    duckFunction.AddRange(_asmList[i].GetDuckFunctions());
                 }
                 for (int i = 0; i < _microphones.Count; i++)
                 {
-                    _microphones[i].Duck(duckFunction, Settings.DuckAll);
+                    if (_microphones[i].ThresholdExeeded() && _microphones[i].Trigger && _microphones[i].TriggerOn)
+                    {
+                        if (_microphones[i].DefaultTrigger)
+                        {
+                            duckFunction.Add(_set.TriggerDuckFunction);
+                        }
+                        else
+                        {
+                            duckFunction.Add(_microphones[i].GetDuckFunction());
+                        }
+                    }
                 }
-            }
-            for (int i = 0; i < _asmList.Count; i++)
-            {
-                _asmList[i].FadeIn();
-            }
-            for (int i = 0; i < _microphones.Count; i++)
-            {
-                _microphones[i].FadeIn();
+                for (int i = 0; i < duckFunction.Count; i++)
+                {
+                    if (duckFunction[i] == null)
+                    {
+                        duckFunction.RemoveAt(i);
+                        i--;
+                    }
+                }
+                if (_ducking)
+                {
+                    for (int i = 0; i < _asmList.Count; i++)
+                    {
+                        _asmList[i].Duck(duckFunction, Settings.DuckAll);
+                    }
+                    for (int i = 0; i < _microphones.Count; i++)
+                    {
+                        _microphones[i].Duck(duckFunction, Settings.DuckAll);
+                    }
+                }
+                for (int i = 0; i < _asmList.Count; i++)
+                {
+                    _asmList[i].FadeIn();
+                }
+                for (int i = 0; i < _microphones.Count; i++)
+                {
+                    _microphones[i].FadeIn();
+                }
             }
         }
 

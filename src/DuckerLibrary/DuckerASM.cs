@@ -150,9 +150,12 @@ namespace DuckerLibrary
         {
             try
             {
-                if (_ascList.Contains(dasc))
+                lock (_ascList)
                 {
-                    _ascList.Remove(dasc);
+                    if (_ascList.Contains(dasc))
+                    {
+                        _ascList.Remove(dasc);
+                    }
                 }
             }
             catch (Exception)
@@ -226,19 +229,22 @@ namespace DuckerLibrary
         /// </summary>
         public void Logic()
         {
-            for (int i = 0; i < _ascList.Count; i++)
+            lock (_ascList)
             {
-                if (_ascList[i] != null)
+                for (int i = 0; i < _ascList.Count; i++)
                 {
-                    if (_ascList[i].DefaultTrigger)
+                    if (_ascList[i] != null)
                     {
-                        _ascList[i].PeakLogic(_settings.TriggerPeakFunction);
+                        if (_ascList[i].DefaultTrigger)
+                        {
+                            _ascList[i].PeakLogic(_settings.TriggerPeakFunction);
+                        }
+                        else
+                        {
+                            _ascList[i].PeakLogic();
+                        }
+                        _ascList[i].CheckInterrupt();
                     }
-                    else
-                    {
-                        _ascList[i].PeakLogic();
-                    }
-                    _ascList[i].CheckInterrupt();
                 }
             }
         }
@@ -252,19 +258,22 @@ namespace DuckerLibrary
         {
             List<DuckFunction> dfList = new List<DuckFunction>();
 
-            for (int i = 0; i < _ascList.Count; i++)
+            lock (_ascList)
             {
-                if (_ascList[i] != null)
+                for (int i = 0; i < _ascList.Count; i++)
                 {
-                    if (_ascList[i].TriggerThresholdExeeded() && _ascList[i].Trigger && _ascList[i].TriggerOn)
+                    if (_ascList[i] != null)
                     {
-                        if (_ascList[i].DefaultTrigger)
+                        if (_ascList[i].TriggerThresholdExeeded() && _ascList[i].Trigger && _ascList[i].TriggerOn)
                         {
-                            dfList.Add(_settings.TriggerDuckFunction);
-                        }
-                        else
-                        {
-                            dfList.Add(_ascList[i].GetDuckFunction());
+                            if (_ascList[i].DefaultTrigger)
+                            {
+                                dfList.Add(_settings.TriggerDuckFunction);
+                            }
+                            else
+                            {
+                                dfList.Add(_ascList[i].GetDuckFunction());
+                            }
                         }
                     }
                 }
@@ -281,11 +290,14 @@ namespace DuckerLibrary
         {
             if (Ducking)
             {
-                for (int i = 0; i < _ascList.Count; i++)
+                lock (_ascList)
                 {
-                    if (_ascList[i] != null)
+                    for (int i = 0; i < _ascList.Count; i++)
                     {
-                        _ascList[i].Duck(dfList, duckAll);
+                        if (_ascList[i] != null)
+                        {
+                            _ascList[i].Duck(dfList, duckAll);
+                        }
                     }
                 }
             }
@@ -293,11 +305,14 @@ namespace DuckerLibrary
 
         public void FadeIn()
         {
-            for (int i = 0; i < _ascList.Count; i++)
+            lock (_ascList)
             {
-                if (_ascList[i] != null)
+                for (int i = 0; i < _ascList.Count; i++)
                 {
-                    _ascList[i].FadeIn();
+                    if (_ascList[i] != null)
+                    {
+                        _ascList[i].FadeIn();
+                    }
                 }
             }
         }
@@ -435,7 +450,10 @@ namespace DuckerLibrary
                 Logger.Log.AddEntry("Settings set.");
             }
 
-            _ascList.Add(dASC);
+            lock (_ascList)
+            {
+                _ascList.Add(dASC);
+            }
 
             if (NewSession != null)
             {
