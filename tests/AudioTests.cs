@@ -213,11 +213,14 @@ namespace Ducker.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void DynamicDuckLevelFollowsHowFarThePeakIsBetweenTheThresholds(bool micTriggers)
+        [InlineData(false, 1.0)]
+        [InlineData(true, 1.0)]
+        [InlineData(false, 0.5)]
+        [InlineData(true, 0.5)]
+        public void DynamicDuckLevelFollowsHowFarThePeakIsBetweenTheThresholds(bool micTriggers, double triggerVolume)
         {
-            _mic["volume"] = 1.0;
+            _mic["volume"] = triggerVolume;
+            _sessions["a"]["volume"] = triggerVolume;
             Start();
             if (micTriggers)
             {
@@ -236,7 +239,7 @@ namespace Ducker.Tests
             }
             Session("b").Target = true;
 
-            // halfway from 0.5 to 0.9: half of the 90% reduction, so 55% of 0.8
+            // halfway from 0.5 to 0.9: half of the 90% reduction, so 55% of 0.8, whatever the trigger's own volume
             Assert.True(Wait.Ticking(_ducker, () => Math.Abs(Session("b").Volume - 0.44f) < 0.01f));
         }
 

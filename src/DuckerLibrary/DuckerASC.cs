@@ -701,7 +701,7 @@ namespace DuckerLibrary
             if(DynamicOn)
             {
                 DuckFunction f = new DuckFunction(_dfTrigger);
-                float duckLevel = OriginalVolume * (1 - MinReduction - DynamicLevel() * (1 - f.DuckPercent - MinReduction));
+                float duckLevel = 1 - MinReduction - DynamicLevel() * (1 - f.DuckPercent - MinReduction);
                 f.DuckPercent = duckLevel;
 
                 return f;

@@ -281,7 +281,7 @@ namespace DuckerLibrary
             if (DynamicOn)
             {
                 DuckFunction f = new DuckFunction(_dfTrigger);
-                f.DuckPercent = OriginalVolume * (1 - DynamicLevel() * (1 - f.DuckPercent));
+                f.DuckPercent = 1 - DynamicLevel() * (1 - f.DuckPercent);
                 return f;
             }
             return _dfTrigger;
