@@ -158,6 +158,28 @@ namespace Ducker.Tests
             Assert.Equal(new[] { "Night" }, Copy(_loaded));
         }
 
+        [Fact]
+        public void ControllerSupportSwitchedOffAndStraightOnAgainHearsEachPressOnce()
+        {
+            ControllerHotkey load = new ControllerHotkey(HotkeyEffects.LoadTemplate, Type.Button, Button.A, Direction.Left, StickDirection.Horizontal, Comparator.Equal);
+            load.SwapTemplate = "Night";
+            Join(load);
+
+            // each Start right after a Stop, before the poll it stops has ended
+            for (int press = 1; press <= 5; press++)
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    _ducker.SetControllerSupport(false);
+                    _ducker.SetControllerSupport(true);
+                }
+                Send("buttons=A");
+                Send("");
+                Thread.Sleep(50);
+                Assert.Equal(press, Copy(_loaded).Length);
+            }
+        }
+
         /// <summary>
         /// A Ducker started with one playback device whose session, at volume 0.8 and playing (a silent
         /// target is not ducked), is a target.

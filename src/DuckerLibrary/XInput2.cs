@@ -20,10 +20,11 @@ namespace DuckerLibrary {
 		private bool init1 = false, init2 = false, init3 = false, init4 = false;
 		private ManualResetEvent _terminate = new ManualResetEvent(false);
 		public bool Running = false;
+		private Thread _thread;
 		private void RunPoll() {
-			var thread = new Thread(() => {
+			Running = true;
+			_thread = new Thread(() => {
 				try {
-					Running = true;
 					while (!_terminate.WaitOne(5)) {
 						CheckController(_c1, ref _c1OldState, ref init1);
 						CheckController(_c2, ref _c2OldState, ref init2);
@@ -35,7 +36,7 @@ namespace DuckerLibrary {
 					Running = false;
 				}
 			});
-			thread.Start();
+			_thread.Start();
 		}
 
 		public void Start() {
@@ -46,6 +47,7 @@ namespace DuckerLibrary {
 		public void Stop() {
 			if (Running) {
 				_terminate.Set();
+				_thread.Join();
 				Running = false;
 			}
 		}
