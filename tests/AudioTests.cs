@@ -617,4 +617,15 @@ namespace Ducker.Tests
             Assert.Equal(new[] { 0.2f, 0.9f, 0.1f }.Select(saved.Filter), new[] { 0.2f, 0.9f, 0.1f }.Select(loaded.Filter));
         }
     }
+
+    public class DuckFunctionTests
+    {
+        [Fact]
+        public void ACopyKeepsLimitControl()
+        {
+            DuckFunction function = new DuckFunction(false) { LimitControl = true };
+
+            Assert.True(new DuckFunction(function).LimitControl);
+        }
+    }
 }

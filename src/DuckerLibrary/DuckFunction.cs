@@ -46,6 +46,7 @@ namespace DuckerLibrary
         public DuckFunction(DuckFunction df)
         {
             _length = df._length;
+            _limitControl = df._limitControl;
             _attack = new Functions.Function(df._attack.Type, df._attack.Start, df._attack.End, df._attack.Length, df._attack.Power, df._attack.Power2, df._attack.LimitControl);
             _sustain = new Functions.Function(df._sustain.Type, df._sustain.Start, df._sustain.End, df._sustain.Length, df._sustain.Power, df._sustain.Power2, df._sustain.LimitControl);
             _release = new Functions.Function(df._release.Type, df._release.Start, df._release.End, df._release.Length, df._release.Power, df._release.Power2, df._release.LimitControl);

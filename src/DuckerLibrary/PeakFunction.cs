@@ -18,6 +18,7 @@ namespace DuckerLibrary
 
 		public PeakFunction(Functions.Function f) {
 			_release = new Functions.Function(f.Type, f.Start, f.End, f.Length, f.Power, f.Power2, f.LimitControl);
+			_limitControl = f.LimitControl;
 		}
 		public void PeakDefaults() {
             ReleasePower = 0.1f;
