@@ -56,5 +56,16 @@ namespace Ducker.Tests
                 Assert.True(s.UpdateNames);
             }
         }
+
+        [Fact]
+        public void SwapTemplateWhoseListWasEmptiedAfterUseGivesNoTemplate()
+        {
+            var swap = new MouseKeyboardHotkey { Effect = HotkeyEffects.SwapTemplate, Templates = new List<string> { "A", "B" } };
+            Assert.Equal("B", swap.NextTemplate("A"));
+
+            swap.Templates = new List<string>();
+
+            Assert.Equal("", swap.NextTemplate("A"));
+        }
     }
 }

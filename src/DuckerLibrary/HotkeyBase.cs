@@ -59,7 +59,7 @@ namespace DuckerLibrary
            
 
             string result = "";
-            if (templateIndex >= 0)
+            if (templateIndex >= 0 && templateIndex < Templates.Count)
             {
                 result = Templates[templateIndex];
             }
