@@ -67,5 +67,14 @@ namespace Ducker.Tests
 
             Assert.Equal("", swap.NextTemplate("A"));
         }
+
+        [Fact]
+        public void LogFileThatCannotBeOpenedLeavesWritingOffSoItCanBeSwitchedOffAgain()
+        {
+            Assert.ThrowsAny<IOException>(() => Logger.Log.Path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "log.txt"));
+
+            Assert.False(Logger.Log.WriteLog);
+            Logger.Log.WriteLog = false;
+        }
     }
 }

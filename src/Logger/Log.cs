@@ -57,10 +57,10 @@ namespace Logger
             {
                 if (!writeLog && value == true)
                 {
-                    writeLog = true;
                     // append is false, so an existing file at Path is overwritten.
                     // Encoding.Unicode writes UTF-16.
                     file = new StreamWriter(Path, false, Encoding.Unicode);
+                    writeLog = true;
                 }
                 else if (writeLog && value == false)
                 {
