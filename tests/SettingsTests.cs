@@ -58,6 +58,19 @@ namespace Ducker.Tests
         }
 
         [Fact]
+        public void SavedWithoutAFolderTheFileIsWrittenInTheWorkingFolder()
+        {
+            string name = "settings-" + Path.GetRandomFileName() + ".json";
+            var set = new Settings(true) { DefaultTemplate = "Game" };
+
+            SaveLoad.SaveSettings("", name, set);
+            Settings back = SaveLoad.LoadSettings("", name);
+            File.Delete(name);
+
+            Assert.Equal("Game", back.DefaultTemplate);
+        }
+
+        [Fact]
         public void SwapTemplateWhoseListWasEmptiedAfterUseGivesNoTemplate()
         {
             var swap = new MouseKeyboardHotkey { Effect = HotkeyEffects.SwapTemplate, Templates = new List<string> { "A", "B" } };

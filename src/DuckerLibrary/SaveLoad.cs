@@ -17,7 +17,7 @@ namespace DuckerLibrary
 				}
 			} else if (!FileExists(Path.Combine(path, fileName))) {
 				try {
-					if (!FolderExists(path))
+					if (path != "" && !FolderExists(path))
 						Directory.CreateDirectory(path);
 					string json = JsonConvert.SerializeObject(set);
 					File.WriteAllText(Path.Combine(path, fileName), json);
