@@ -783,9 +783,11 @@ namespace DuckerLibrary
             {
                 if (!string.IsNullOrEmpty(selected))
                 {
+                    // a name that is not saved (any more) throws here, before anything has changed
+                    List<TemplateDASC> source = _set.TemplateDictionary[selected];
                     _set.CurrentTemplateName = selected;
                     LoadDefaults();
-                    _set.RealCurrentTemplate = DeepCopyTemplateList(_set.TemplateDictionary[selected]);
+                    _set.RealCurrentTemplate = DeepCopyTemplateList(source);
                     List<TemplateDASC> templates = _set.RealCurrentTemplate;
                     for (int i = 0; i < _microphones.Count; i++)
                     {
