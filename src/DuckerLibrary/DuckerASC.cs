@@ -747,6 +747,7 @@ namespace DuckerLibrary
             {
                 _minVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
         /// <summary>
@@ -762,6 +763,7 @@ namespace DuckerLibrary
             {
                 _maxVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 

@@ -119,6 +119,7 @@ namespace DuckerLibrary
             {
                 _minVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 
@@ -129,6 +130,7 @@ namespace DuckerLibrary
             {
                 _maxVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 
