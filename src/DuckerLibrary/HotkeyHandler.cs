@@ -293,8 +293,9 @@ namespace DuckerLibrary
         /// <summary>
         /// For bindings on a bare modifier key, the right-hand keys also need the event's modifier
         /// flag, while left-hand keys match on key code alone. For chords, key-down needs both the
-        /// key and the modifiers to match. Key-up matches if either one equals the binding, so
-        /// releasing any part of the chord ends the hold.
+        /// key and the modifiers to match. Key-up matches the binding's key, or a modifier key
+        /// (LShiftKey to RMenu) while the binding's modifiers are held, so releasing any part of
+        /// the chord ends the hold.
         /// </summary>
         private bool SpecialKeyDataCases(KeyData kd, KeyEventArgs kea, KeyDirection dir)
         {
@@ -350,7 +351,7 @@ namespace DuckerLibrary
 
                         if (dir == KeyDirection.Up)
                         {
-                            if (kd.Key.Equals(kea.KeyCode) || kd.Modifiers.Equals(kea.Modifiers))
+                            if (kd.Key.Equals(kea.KeyCode) || kd.Modifiers.Equals(kea.Modifiers) && kea.KeyCode >= Keys.LShiftKey && kea.KeyCode <= Keys.RMenu)
                             {
                                 return true;
                             }
