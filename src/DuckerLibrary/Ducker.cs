@@ -735,6 +735,7 @@ namespace DuckerLibrary
             hotkeyHandler.Stop();
             _ncep.Unhook();
             _xInput?.Stop();
+            _enum.UnregisterEndpointNotificationCallback(_notificationClient);
         }
 
         /// <summary>

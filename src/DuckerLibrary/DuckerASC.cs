@@ -204,6 +204,7 @@ namespace DuckerLibrary
             }
             _asc.Dispose();
             _asc = null;
+            p.Dispose();
         }
 
         public void Unregister()
@@ -433,6 +434,7 @@ namespace DuckerLibrary
 
             _asc.Dispose();
             _asc = null;
+            p.Dispose();
         }
 
         private void setFilter(PeakFilter f)

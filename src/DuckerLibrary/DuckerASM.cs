@@ -489,6 +489,7 @@ namespace DuckerLibrary
             }
 
             Unregister();
+            _playback.AudioSessionManager.OnSessionCreated -= AudioSessionManager_OnSessionCreated;
 
             _ascList.Clear();
         }
