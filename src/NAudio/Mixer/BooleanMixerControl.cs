@@ -50,10 +50,16 @@ namespace NAudio.Mixer
                     // old content to release (fDeleteOld false).
                     mixerControlDetails.paDetails = Marshal.AllocHGlobal(Marshal.SizeOf(boolDetails));
                     Marshal.StructureToPtr(boolDetails, mixerControlDetails.paDetails, false);
-                    // MmException.Try throws unless the call returns NoError.
-                    MmException.Try(MixerInterop.mixerSetControlDetails(mixerHandle, ref mixerControlDetails,
-                        MixerFlags.Mixer | mixerHandleType), "mixerSetControlDetails");
-                    Marshal.FreeHGlobal(mixerControlDetails.paDetails);
+                    try
+                    {
+                        // MmException.Try throws unless the call returns NoError.
+                        MmException.Try(MixerInterop.mixerSetControlDetails(mixerHandle, ref mixerControlDetails,
+                            MixerFlags.Mixer | mixerHandleType), "mixerSetControlDetails");
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(mixerControlDetails.paDetails);
+                    }
             }
         }
     }
