@@ -441,7 +441,6 @@ namespace DuckerLibrary
         {
             if (f != null)
             {
-                _ = f.InputCoefficients;
                 _filter.InputCoefficients.Clear();
                 for (int i = 0; i < f.InputCoefficients.Count; i++)
                 {
