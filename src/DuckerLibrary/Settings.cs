@@ -311,7 +311,7 @@ namespace DuckerLibrary
 		}
 
 		public bool Equals(TemplateDASC other) {
-			if (other == (TemplateDASC)null)
+			if (other == null)
 				return false;
 			foreach (var prop in GetType().GetProperties()) {
 				if (!ValueEquals(prop.GetValue(this), prop.GetValue(other))) {
@@ -342,7 +342,7 @@ namespace DuckerLibrary
 			if (obj == null)
 				return false;
 			TemplateDASC tObj = obj as TemplateDASC;
-			if (tObj == (TemplateDASC)null)
+			if (tObj == null)
 				return false;
 			else
 				return Equals(tObj);
