@@ -102,7 +102,7 @@ namespace UserControls
             _angle = angleBetweenPoints(new Point(Width / 2, Height / 2), this.PointToClient(MousePosition)) + 180;
             if (_angle >= 45 && _angle <= 315)
             {
-                _value = (int)(1000 * (_angle - 45) / 270);
+                _value = (int)(MaxValue * (_angle - 45) / 270);
             }
             else if (_angle <= 45)
             {
@@ -118,14 +118,14 @@ namespace UserControls
 
         private void CalculateAngle()
         {
-            _angle = 45 + _value * 270.0 / 1000;
+            _angle = 45 + _value * 270.0 / MaxValue;
         }
 
         private void UpDownControl()
         {
             var position = this.PointToClient(MousePosition);
             var dif = _origin.Y - position.Y;
-            _value = Math.Min(Math.Max(_originalValue + dif * 5, 0), 1000);
+            _value = Math.Min(Math.Max(_originalValue + dif * 5, 0), MaxValue);
         }
 
         private void Draw()
