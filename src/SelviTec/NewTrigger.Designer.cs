@@ -226,7 +226,7 @@ namespace SelviTec
             this.peakBar1.Name = "peakBar1";
             this.peakBar1.Size = new System.Drawing.Size(480, 15);
             this.peakBar1.TabIndex = 14;
-            this.peakBar1.Type = 0;
+            this.peakBar1.Type = UserControls.PeakBar.BarType.Segments;
             // 
             // noFocusTrackBar1
             // 
