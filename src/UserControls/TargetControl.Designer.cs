@@ -103,7 +103,7 @@ namespace UserControls
             this.peakBar1.Name = "peakBar1";
             this.peakBar1.Size = new System.Drawing.Size(279, 16);
             this.peakBar1.TabIndex = 3;
-            this.peakBar1.Type = 0;
+            this.peakBar1.Type = PeakBar.BarType.Segments;
             // 
             // peakBar2
             // 
@@ -117,7 +117,7 @@ namespace UserControls
             this.peakBar2.Name = "peakBar2";
             this.peakBar2.Size = new System.Drawing.Size(279, 16);
             this.peakBar2.TabIndex = 4;
-            this.peakBar2.Type = 0;
+            this.peakBar2.Type = PeakBar.BarType.Segments;
             // 
             // Target
             // 

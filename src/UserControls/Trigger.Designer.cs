@@ -112,7 +112,7 @@ namespace UserControls
             this.peakBar1.Name = "peakBar1";
             this.peakBar1.Size = new System.Drawing.Size(278, 13);
             this.peakBar1.TabIndex = 7;
-            this.peakBar1.Type = ((byte)(0));
+            this.peakBar1.Type = PeakBar.BarType.Segments;
             // 
             // closeButton1
             // 
